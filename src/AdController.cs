@@ -1,0 +1,28 @@
+using UnityEngine;
+
+using EasyMobile;
+using ColoringBelvinix.Event;
+
+/// <summary>
+/// Subscribes on every enable and never unsubscribes, so each extra enable adds another handler
+/// call per completed ad.
+/// </summary>
+public class AdController : MonoBehaviour {
+    void OnEnable() {
+        Advertising.InterstitialAdCompleted += InterstitialAdCompleted;
+    }
+
+    void InterstitialAdCompleted(InterstitialAdNetwork network, AdPlacement placement) {
+        // Restarts the cooldown only after an ad finishes, so the next interstitial waits the full
+        // spacing.
+        Singleton<AdHelper>.Instance.StartTimer();
+
+        // Preloads the next interstitial so it is ready once the cooldown ends.
+        Advertising.LoadInterstitialAd();
+
+        GameObject soundController = GameObject.Find("SoundController");
+
+        if (soundController != null)
+            soundController.GetComponent<SoundController> ().Resume();
+    }
+}

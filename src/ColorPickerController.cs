@@ -1,0 +1,265 @@
+using UnityEngine;
+using DG.Tweening;
+using UnityEngine.UI;
+using UnityEngine.UI.ProceduralImage;
+
+using pEventBus;
+using ColoringBelvinix.Event;
+
+/// <summary>
+/// Keeps the picker's H, S and V input fields in step with colour events and opens or closes the
+/// picker canvas. Registers with the event bus in Start and unregisters in OnDestroy.
+/// </summary>
+public class ColorPickerController : MonoBehaviour, IEventReceiver<ColorChangeEvent> {
+    public enum ColorSelectionMode
+    {
+        HSV,
+        RGB
+    };
+
+    public ColorSelectionMode selectionMode;
+
+    private string hText;
+    private string sText;
+    private string vText;
+
+    private bool isInit = false;
+    private bool _isShow = false;
+
+    void Start() {
+        EventBus.Register(this);
+    }
+
+    void OnDestroy() {
+        EventBus.UnRegister(this);
+    }
+
+    public void OnEvent(ColorChangeEvent e) {
+        if (e.mode == ColorChangeEvent.Mode.ColorPicker) {
+          float h;
+          float s;
+          float v;
+          // Only S and V are written back here, rounded to two places first. Then (int)(s * 100)
+          // yields a whole percent, so 0.456 becomes 0.46 and displays as 46.
+          Color.RGBToHSV(e.color, out h, out s, out v);
+          s = (float)System.Math.Round((double) s, 2); 
+          v = (float)System.Math.Round((double) v, 2); 
+          
+          transform.Find("Panel").Find("Panel2").Find("SField").GetComponent<InputField>().text = ((int)(s * 100)).ToString();
+          transform.Find("Panel").Find("Panel3").Find("VField").GetComponent<InputField>().text = ((int)(v * 100)).ToString();
+        } else if (e.mode == ColorChangeEvent.Mode.ColorHBar) {
+          float h;
+          float s;
+          float v;
+          Color.RGBToHSV(e.color, out h, out s, out v);
+          // Hue is rounded to two places before scaling, so the field moves in steps of about 3.6
+          // degrees. For example, 0.123 becomes 0.12 and displays as 43.
+          h = (float)System.Math.Round((double) h, 2); 
+          
+          transform.Find("Panel").Find("Panel1").Find("HField").GetComponent<InputField>().text = ((int)(h * 360)).ToString();
+        } else if(e.mode == ColorChangeEvent.Mode.ColorBar) {//Mode.Init은 처리할 필요 없음
+          if (e.colorBarIndex == 0) {
+            // Only the first colour bar moves the hue handle. The saturation and brightness handle
+            // is always repositioned.
+            GameObject.Find("PickerHBar").GetComponent<DraggableHbarContainer>().CalculatePosition2(e.h);
+          }
+          GameObject.Find("PickerBorder").GetComponent<DraggablePickerContainer>().CalculatePosition(e.s, e.v); //채도, 명도바는 팔레트 컬러 유지
+        }
+
+      return;
+    }
+
+    public bool IsShow()
+    {
+      return _isShow;
+    }
+
+    public void Show()
+    {
+      _isShow = true;
+      GetComponent<Canvas>().enabled = true;
+      ProceduralImage selectedColor = AppContext.selectedCustomPaletteButton.transform.GetChild(0).GetComponent<ProceduralImage>();
+      Color currentColor = selectedColor.color;
+      
+      // These defaults are used only for pure white. The small non-zero s is passed on as the
+      // starting saturation.
+      float h = 0.00f;
+      float s = 0.0001f;
+      float v = 1.00f;
+      if (currentColor == Color.white) {
+        AppContext.currentH = h;
+        AppContext.currentS = s;
+        AppContext.currentV = v;
+      } else {
+        Color.RGBToHSV(currentColor, out h, out s, out v);
+        AppContext.currentH = h;
+        AppContext.currentS = s;
+        AppContext.currentV = v;
+      }
+      
+      // From the second Show onward, Init is raised at once. The first Show raises it inside the
+      // timer, after the listeners are attached.
+      if (isInit) {
+        EventBus<ColorChangeEvent>.Raise(new ColorChangeEvent {
+            mode = ColorChangeEvent.Mode.Init,
+            color = (Color)currentColor,
+            h = AppContext.currentH,
+            s = AppContext.currentS,
+            v = AppContext.currentV
+        });
+      }
+
+      // Handles are positioned after a 0.05 s delay rather than immediately. The delay targets the
+      // time before DraggablePickerContainer.OnEnable has run, whose exact frame is not known.
+      Timer.Register(0.05f, //정확하게 새로고침을 하려면 DraggablePickerContainer의 OnEnable()이 실행되기 1프레임 전에 하면 되는데, 정확한 주기를 알 수 없어서 0.05로 했음.
+      () =>
+      {
+          GameObject.Find("PickerHBar").GetComponent<DraggableHbarContainer>().CalculatePosition(h);
+          GameObject.Find("PickerBorder").GetComponent<DraggablePickerContainer>().CalculatePosition(s, v);
+          
+          // Listeners are added to the input fields only on the first run. Adding them on every
+          // Show would stack duplicate handlers, one more per opening.
+          if(!isInit) {
+            AddHexChangeEvent(); //초기화될 때마다 이 이벤트가 등록돼버림. 그걸 방지하기 위함.
+            EventBus<ColorChangeEvent>.Raise(new ColorChangeEvent {
+              mode = ColorChangeEvent.Mode.Init,
+              color = (Color)currentColor,
+              h = AppContext.currentH,
+              s = AppContext.currentS,
+              v = AppContext.currentV
+            });
+          }
+          isInit = true;
+      }
+      );
+      
+      return;
+    }
+
+    public void Hide()
+    {
+      _isShow = false;
+      GetComponent<Canvas>().enabled = false;
+    }
+
+    private void AddHexChangeEvent()
+    {
+        InputField hField = transform.Find("Panel").Find("Panel1").Find("HField").GetComponent<InputField>();
+        hField.onValueChanged.AddListener(delegate {
+            OnHValueChange(hField);
+        });
+        InputField sField = transform.Find("Panel").Find("Panel2").Find("SField").GetComponent<InputField>();
+        sField.onValueChanged.AddListener(delegate {
+            OnSValueChange(sField);
+        });
+        InputField vField = transform.Find("Panel").Find("Panel3").Find("VField").GetComponent<InputField>();
+        vField.onValueChanged.AddListener(delegate {
+            OnVValueChange(vField);
+        });
+
+        return;
+    }
+
+    private void OnHexValueChange(InputField field)
+    {
+        if (!field.isFocused)
+        {
+            return;
+        }
+
+        ChangeHSVField(field.text);
+
+        return;
+    }
+
+    /// <summary>
+    /// The text is cached even when the field is not focused, so ChangeHexField always has the
+    /// latest value of all three fields. Recomputation happens only for user typing, which is the
+    /// focused case.
+    /// </summary>
+    private void OnHValueChange(InputField field)
+    {
+        hText = field.text;
+
+        if (!field.isFocused)
+        {
+            return;
+        }
+
+        if (hText.Length > 0)
+        {
+            ChangeHexField();
+        }
+
+        return;
+    }
+
+    private void OnSValueChange(InputField field)
+    {
+        sText = field.text;
+
+        if (!field.isFocused)
+        {
+            return;
+        }
+
+        if (sText.Length > 0)
+        {
+            ChangeHexField();
+        }
+
+        return;
+    }
+
+    private void OnVValueChange(InputField field)
+    {
+        vText = field.text;
+
+        if (!field.isFocused)
+        {
+            return;
+        }
+
+        if (vText.Length > 0)
+        {
+            ChangeHexField();
+        }
+
+        return;
+    }
+
+    private void ChangeHexField()
+    {
+        Debug.Log("hText: " + hText);
+        Debug.Log("sText: " + sText);
+        Debug.Log("vText: " + vText);
+        // This uses int.Parse, so non-numeric text or a field never filled throws here. The
+        // empty-text check covers only the field that was just edited. H is in 0..360 and S and V
+        // are in 0..100, so 180/50/100 maps to 0.5/0.5/1.
+        float h = int.Parse(hText) / 360f;
+        float s = int.Parse(sText) / 100f;
+        float v = int.Parse(vText) / 100f;
+        Color _ = Color.HSVToRGB(h, s, v);
+        GameObject.Find("PickerHBar").GetComponent<DraggableHbarContainer>().CalculatePosition2(h);
+        GameObject.Find("PickerBorder").GetComponent<DraggablePickerContainer>().CalculatePosition(s, v);
+
+        return;
+    }
+
+    private void ChangeHSVField(string text)
+    {
+        Color currentColor = GameObject.Find("SelectedColor").GetComponent<Image>().color;
+        Color color; //out
+
+        // If parsing fails, color is left at its default and the handles move to that colour.
+        ColorUtility.TryParseHtmlString("#" + text, out color);
+
+        float h, s, v;
+        Color.RGBToHSV(color, out h, out s, out v);
+        h = (float)System.Math.Round((double) h, 2); 
+        GameObject.Find("PickerHBar").GetComponent<DraggableHbarContainer>().CalculatePosition2(h);
+        GameObject.Find("PickerBorder").GetComponent<DraggablePickerContainer>().CalculatePosition(s, v);
+
+        return;
+    }
+}
