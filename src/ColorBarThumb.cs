@@ -1,4 +1,3 @@
-using ELEMENTS_WITH_BELVINIX_BASECODE;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -14,7 +13,7 @@ public class ColorBarThumb : MonoBehaviour, IBeginDragHandler, IDragHandler, IEn
 
     public void OnDrag(PointerEventData eventData)
     {
-        GameObject parent = transform.parent.gameObject;
+        GameObject parent = this.transform.parent.gameObject;
         RectTransform transform = (RectTransform)parent.transform;
 
         Vector2 pos = parent.transform.worldToLocalMatrix.MultiplyPoint(eventData.position);

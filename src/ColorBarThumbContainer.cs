@@ -1,5 +1,3 @@
-using ELEMENTS_WITH_BELVINIX_BASECODE;
-using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

@@ -1,6 +1,5 @@
 using ColoringBelvinix.Event;
 using DG.Tweening;
-using Tool;
 using UnityEngine;
 using UnityEngine.UI;
 

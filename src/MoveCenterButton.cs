@@ -2,7 +2,6 @@ using ColoringBelvinix.Event;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using pEventBus;
-using ColoringBelvinix.Game.Context;
 
 public class MoveCenterButton : MonoBehaviour, IPointerClickHandler
 {

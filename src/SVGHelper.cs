@@ -1,6 +1,5 @@
 using SVGImporter;
 using UnityEngine;
-using UnityEngine.Sprites;
 using UnityEngine.UI;
 
 /// <summary>

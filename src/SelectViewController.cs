@@ -49,7 +49,8 @@ public class SelectViewController : MonoBehaviour, IEventReceiver<SelectViewEven
         {
             GameObject.Find("StoryCanvas").GetComponent<StoryCanvasController>().Init();
             GameObject.Find("StageCanvas").GetComponent<StageCanvasController>().Init();
-            
+            DontDestroyOnLoad(GameObject.Find("StoryCanvas"));
+            DontDestroyOnLoad(GameObject.Find("StageCanvas"));
         }
 
         GameObject.Find("StageCanvas").GetComponent<StageCanvasController>().ChangeMode(GameHelper.gameData.LastMode, () =>
@@ -154,6 +155,8 @@ public class SelectViewController : MonoBehaviour, IEventReceiver<SelectViewEven
         {
             GameObject.Find("Tutorial").GetComponent<Tutorial>().Show();
         }
+
+        InitSound();
     }
 
     private void Update()

@@ -10,7 +10,6 @@ using ColoringBelvinix;
 using GooglePlayGames.BasicApi.SavedGame;
 using ToastPlugin;
 using pEventBus;
-using Timer = UnityUtils.Timer;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -499,7 +498,7 @@ public class SettingsButton : MonoBehaviour, IPointerClickHandler
 
     for (int i = 0; i < games.Length; i++) {
       var filePath = "";
-      if(AppContext.gameMode == AppContext.GameMode.Coloring) {
+      if(AppContext.gameMode == GameModeEvent.Mode.Coloring) {
         filePath = Application.persistentDataPath + "/coloring/" + GameHelper.gameData.ThumbnailName.Coloring + "_" + i + ".png";
       }else{
         filePath = Application.persistentDataPath + "/custom/" + GameHelper.gameData.ThumbnailName.Custom + "_" + i + ".png";
@@ -521,7 +520,7 @@ public class SettingsButton : MonoBehaviour, IPointerClickHandler
     }
 
     if(AppContext.currentScene.Equals("LaunchView")) {
-      GameObject.Find("SelectUICanvas").GetComponent<LaunchSelectViewController>().RefreshView();
+      GameObject.Find("SelectUICanvas").GetComponent<SelectViewController>().RefreshView();
     } else if (AppContext.currentScene.Equals("SelectView")) {
       GameObject.Find("UICanvas").GetComponent<SelectViewController>().RefreshView();
     }

@@ -27,6 +27,7 @@ public class StageCanvasController : MonoBehaviour
 
     public void Init()
     {
+        InitAsync(() => global::AppContext.isLaunched = true);
     }
 
     /// <summary>

@@ -1,7 +1,6 @@
 using System;
 using ColoringBelvinix.Event;
 using DG.Tweening;
-using Scripts.GoogleAnalytics;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using DG.Tweening;
-using TMPro;
 
 /// <summary>
 /// Builds one story card per game whose story in the system language is not blank, under

@@ -6,9 +6,7 @@ using BizzyBeeGames.ColorByNumbers;
 using ColoringBelvinix.Event;
 using pEventBus;
 using SVGImporter;
-using TMPro;
 using UnityEngine;
-using UnityEngine.Networking;
 using UnityEngine.UI;
 
 namespace ColoringBelvinix {

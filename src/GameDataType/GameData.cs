@@ -2,7 +2,6 @@ namespace GameDataType
 {
     using System;
     using System.Text;
-    using CompressString;
     using Newtonsoft.Json;
     using UnityEngine;
 
@@ -68,7 +67,7 @@ namespace GameDataType
         /// <summary>
         /// The input is decompressed first and only then parsed.
         /// </summary>
-        public static GameData FromCompressJson(string json) => JsonConvert.DeserializeObject<GameData>(StringCompressor.DecompressString(json), GameDataType.Converter.Settings);
+        public static GameData FromCompressJson(string json) => JsonConvert.DeserializeObject<GameData>(CompressUtils.DecompressText(json), GameDataType.Converter.Settings);
 
         /// <summary>
         /// The bytes are read as ASCII before decrypting, so any byte above 127 becomes '?'.

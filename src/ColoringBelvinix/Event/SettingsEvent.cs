@@ -1,0 +1,10 @@
+namespace ColoringBelvinix.Event {
+    public struct SettingsEvent {
+        public enum State {
+            Show,
+            Close
+        }
+
+        public State state;
+    }
+}
