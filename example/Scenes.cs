@@ -22,17 +22,17 @@ public static class Scenes
         "SyncCanvas/Panel/CircleHalfLoading : Image", "SyncCanvas/Panel/LoadingCircle : ProceduralImage",
         "SyncCanvas/Panel/LoadingCircle/LineImage : ProceduralImage",
         "SyncCanvas/Panel/LoadingCircle/PercentText : Text",
-        "HowToPlayCanvas : Canvas(enabled=false), HowToPlay(closeButton=HowToPlayCanvas/btn_close)",
-        "HowToPlayCanvas/btn_close : Image, Button",
-        "EpilogueCanvas : Canvas(enabled=false), Epilogue(closeButton=EpilogueCanvas/btn_close)",
-        "EpilogueCanvas/btn_close : Image, Button",
-        "PrologueCanvas : Canvas(enabled=false), Epilogue(closeButton=PrologueCanvas/btn_close)",
-        "PrologueCanvas/btn_close : Image, Button",
+        "HowToPlayCanvas : Canvas(enabled=false), HowToPlay(closeButton=HowToPlayCanvas/btn_close_howtoplay)",
+        "HowToPlayCanvas/btn_close_howtoplay : Image, Button",
+        "EpilogueCanvas : Canvas(enabled=false), Epilogue(closeButton=EpilogueCanvas/btn_close_epilogue)",
+        "EpilogueCanvas/btn_close_epilogue : Image, Button",
+        "PrologueCanvas : Canvas(enabled=false), Epilogue(closeButton=PrologueCanvas/btn_close_prologue)",
+        "PrologueCanvas/btn_close_prologue : Image, Button",
         "Curtain : Canvas(enabled=false), AdController",
         "Curtain/SoundController : AudioSource, SoundController", "Curtain/GameSound : AudioSource(clip=$Sounds/button_sound)",
-        "GameStoryView : Canvas(enabled=false), GameStoryCanvas(closeButton=GameStoryView/btn_close)",
+        "GameStoryView : Canvas(enabled=false), GameStoryCanvas(closeButton=GameStoryView/btn_close_gamestory)",
         "GameStoryView/StoryPanel : Image", "GameStoryView/StoryPanel/Content",
-        "GameStoryView/StoryPanel/Content/GameStoryText : Text", "GameStoryView/btn_close : Image, Button",
+        "GameStoryView/StoryPanel/Content/GameStoryText : Text", "GameStoryView/btn_close_gamestory : Image, Button",
         "PopupCanvas : Canvas, ModePopupDialog",
         "PopupCanvas/popup_custom_mode : Image", "PopupCanvas/popup_coloring_mode : Image",
         "Tutorial : Canvas(enabled=false), Tutorial(tutorialType=CustomModeTutorial, maskOverlay=Tutorial/Mask, " +
@@ -151,7 +151,7 @@ public static class Scenes
     };
 
     static readonly string[] PaletteButtonParts = {
-        "@140,140 : ProceduralImage, {0}", "InnerCircle@110,110 : ProceduralImage", "Text : Text",
+        "{0}@140,140 : ProceduralImage, {1}", "InnerCircle@110,110 : ProceduralImage", "Text : Text",
         "AddImage : ProceduralImage(enabled=false)", "InfoTextBg : ProceduralImage(enabled=false)",
         "InfoTextBg/InfoTextInnerBg : ProceduralImage(enabled=false)", "InfoText : Text",
     };
@@ -161,8 +161,9 @@ public static class Scenes
         new[] { "StoryText@1068,1200", "StoryText/Lock : Image", "StoryText/Text : Text" },
         new[] { "TmpSVGRenderer : SVGRenderer, MeshFilter" },
         new[] { "PalettePanel@1080,340" },
-        PaletteButtonParts.Select(l => "PaletteButton" + (l[0] == '@' ? "" : "/") + string.Format(l, "PaletteButton")).ToArray(),
-        PaletteButtonParts.Select(l => "CustomPaletteButton" + (l[0] == '@' ? "" : "/") + string.Format(l, "CustomPaletteButton")).ToArray(),
+        PaletteButtonParts.Select(l => (l[0] == '{' ? "" : "PaletteButton/") + string.Format(l, "PaletteButton", "PaletteButton")).ToArray(),
+        PaletteButtonParts.Select(l => (l[0] == '{' ? "" : "CustomPaletteButton/")
+            + string.Format(l, "CustomPaletteButton", "CustomPaletteButton(type=CustomPalette)")).ToArray(),
     };
 
     // Fresh engine, the scene builders and prefabs registered, the data folder set and the splash built.

@@ -1,5 +1,4 @@
 // Stand-in for Unity's AudioClip and AudioSource (not Unity's code): no sound output; a clip plays for its length on the frame clock.
-using System;
 
 namespace UnityEngine {
     public class AudioClip : Object {
@@ -15,8 +14,7 @@ namespace UnityEngine {
 
     public class AudioSource : MonoBehaviour {
         public AudioClip clip;
-        public bool loop;
-        public float time;
+        float time;
         bool playing;
         bool paused;
 
@@ -30,8 +28,6 @@ namespace UnityEngine {
 
         public void Pause() { paused = playing; }
 
-        public void UnPause() { paused = false; }
-
         public void Stop() {
             playing = paused = false;
             time = 0f;
@@ -40,9 +36,7 @@ namespace UnityEngine {
         void Update() {
             if (!isPlaying) return;
             time += Time.deltaTime;
-            if (time < clip.length) return;
-            if (loop) time %= Math.Max(clip.length, 1e-6f);
-            else Stop();
+            if (time >= clip.length) Stop();
         }
     }
 }

@@ -1,11 +1,9 @@
 // Stand-in for Unity's cameras, canvases, renderers and meshes (not Unity's code): state plus one orthographic screen mapping.
-using System;
 
 namespace UnityEngine {
     public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
 
     public class Camera : Behaviour {
-        public bool orthographic = true;
         public float orthographicSize = 5f;
 
         // The enabled camera on the object named "Main Camera", else the first enabled camera.
@@ -48,15 +46,11 @@ namespace UnityEngine {
 
     public class Renderer : Component {
         public bool enabled = true;
-        public int sortingOrder;
     }
 
     public class SpriteRenderer : Renderer {
         public Sprite sprite;
         public Color color = Color.white;
-    }
-
-    public class MeshRenderer : Renderer {
     }
 
     public class MeshFilter : Component {
@@ -72,8 +66,6 @@ namespace UnityEngine {
             }
             set { m_Mesh = value; if (value != null) value.owner = this; }
         }
-
-        public Mesh sharedMesh { get { return m_Mesh; } set { m_Mesh = value; } }
     }
 
     public struct Bounds {
@@ -82,7 +74,6 @@ namespace UnityEngine {
         public Bounds(Vector3 center, Vector3 size) { this.center = center; extents = size * 0.5f; }
         public Vector3 size { get { return extents * 2f; } set { extents = value * 0.5f; } }
         public Vector3 min { get { return center - extents; } }
-        public Vector3 max { get { return center + extents; } }
     }
 
     public class Mesh : Object {
@@ -90,22 +81,15 @@ namespace UnityEngine {
         Vector3[] m_Vertices = new Vector3[0];
         public int[] triangles = new int[0];
         public Color32[] colors32 = new Color32[0];
-        public Vector2[] uv = new Vector2[0];
         public Bounds bounds;
 
         // Setting the vertices recalculates the bounds, as Unity does.
         public Vector3[] vertices { get { return m_Vertices; } set { m_Vertices = value ?? new Vector3[0]; RecalculateBounds(); } }
 
-        public Color[] colors {
-            get { return Array.ConvertAll(colors32, c => (Color)c); }
-            set { colors32 = Array.ConvertAll(value ?? new Color[0], c => (Color32)c); }
-        }
-
         public void Clear() {
             m_Vertices = new Vector3[0];
             triangles = new int[0];
             colors32 = new Color32[0];
-            uv = new Vector2[0];
             bounds = new Bounds();
         }
 
@@ -122,7 +106,7 @@ namespace UnityEngine {
         internal Mesh Copy(MeshFilter newOwner) {
             return new Mesh {
                 owner = newOwner, name = name, m_Vertices = (Vector3[])m_Vertices.Clone(), triangles = (int[])triangles.Clone(),
-                colors32 = (Color32[])colors32.Clone(), uv = (Vector2[])uv.Clone(), bounds = bounds
+                colors32 = (Color32[])colors32.Clone(), bounds = bounds
             };
         }
     }

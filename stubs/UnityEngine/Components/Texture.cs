@@ -7,7 +7,7 @@ using ReadComponents = StbImageSharp.ColorComponents;
 using WriteComponents = StbImageWriteSharp.ColorComponents;
 
 namespace UnityEngine {
-    public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, ETC2_RGBA8 = 47 }
+    public enum TextureFormat { RGBA32 = 4, ETC2_RGBA8 = 47 }
     public enum FilterMode { Point, Bilinear, Trilinear }
 
     public class Texture : Object {
@@ -19,12 +19,11 @@ namespace UnityEngine {
 
     public class Texture2D : Texture {
         internal byte[] data;
-        public TextureFormat format;
 
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
 
+        // Pixels are always kept as RGBA32, whatever format is asked for.
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) {
-            format = textureFormat;
             Reinitialize(width, height);
         }
 
@@ -34,8 +33,6 @@ namespace UnityEngine {
             data = new byte[w * h * 4];
             return true;
         }
-
-        public bool Resize(int width, int height) { return Reinitialize(width, height); }
 
         // Coordinates outside the texture are clamped to its edge.
         int Index(int x, int y) { return (Math.Clamp(y, 0, h - 1) * w + Math.Clamp(x, 0, w - 1)) * 4; }
@@ -68,12 +65,6 @@ namespace UnityEngine {
                 for (int i = 0; i < w; i++) SetPixel(i, j, colors[j * w + i]);
         }
 
-        public Color32[] GetPixels32() {
-            var res = new Color32[w * h];
-            for (int i = 0; i < res.Length; i++) res[i] = new Color32(data[i * 4], data[i * 4 + 1], data[i * 4 + 2], data[i * 4 + 3]);
-            return res;
-        }
-
         public void SetPixels32(Color32[] colors) {
             if (colors.Length < w * h) throw new ArgumentException("Array size must be at least width*height");
             for (int i = 0; i < w * h; i++) {
@@ -104,7 +95,6 @@ namespace UnityEngine {
                 return false;
             }
             tex.Reinitialize(img.Width, img.Height);
-            tex.format = TextureFormat.RGBA32;
             int row = img.Width * 4;
             for (int y = 0; y < img.Height; y++) Buffer.BlockCopy(img.Data, (img.Height - 1 - y) * row, tex.data, y * row, row);
             return true;
@@ -128,11 +118,9 @@ namespace UnityEngine {
     public class Sprite : Object {
         public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
-        public Vector2 pivot { get; private set; }
-        public float pixelsPerUnit { get; private set; }
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f) {
-            return new Sprite { texture = texture, rect = rect, pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height), pixelsPerUnit = pixelsPerUnit, name = texture.name };
+            return new Sprite { texture = texture, rect = rect, name = texture.name };
         }
     }
 }

@@ -9,7 +9,6 @@ namespace UnityEngine.UI {
         public bool raycastTarget = true;
 
         public virtual Color color { get { return m_Color; } set { m_Color = value; } }
-        public RectTransform rectTransform { get { return transform as RectTransform; } }
 
         // The outermost enabled canvas above this graphic, or null when a disabled canvas or a
         // CanvasGroup that blocks raycasts is on the way.
@@ -28,7 +27,7 @@ namespace UnityEngine.UI {
         }
 
         internal bool HitByScreenPoint(Vector2 screen) {
-            var rt = rectTransform;
+            var rt = transform as RectTransform;
             var canvas = RaycastCanvas();
             if (rt == null || canvas == null) return false;
             Vector3 world = canvas.renderMode != RenderMode.ScreenSpaceOverlay && canvas.worldCamera != null

@@ -87,8 +87,8 @@ namespace UnityEngine {
             get {
                 float r12 = 2 * (y * z - w * x), r02 = 2 * (x * z + w * y), r22 = 1 - 2 * (x * x + y * y);
                 float r10 = 2 * (x * y + w * z), r11 = 1 - 2 * (x * x + z * z);
-                float ex = (float)Math.Asin(Mathf.Clamp(-r12, -1, 1)), ey, ez;
-                if (Math.Abs(r12) < 0.9999f) {
+                float cx = (float)Math.Sqrt(r10 * r10 + r11 * r11), ex = (float)Math.Atan2(-r12, cx), ey, ez;
+                if (cx > 1e-4f) {
                     ey = (float)Math.Atan2(r02, r22);
                     ez = (float)Math.Atan2(r10, r11);
                 } else {
