@@ -39,7 +39,6 @@ namespace UnityEngine {
     }
 
     public class CanvasGroup : Behaviour {
-        public float alpha = 1f;
         public bool interactable = true;
         public bool blocksRaycasts = true;
     }
@@ -50,7 +49,6 @@ namespace UnityEngine {
 
     public class SpriteRenderer : Renderer {
         public Sprite sprite;
-        public Color color = Color.white;
     }
 
     public class MeshFilter : Component {

@@ -1,0 +1,52 @@
+using System;
+using System.IO;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+// Every test starts from a reset engine, fresh game statics and a fresh persistentDataPath.
+public abstract class GameTest : IDisposable
+{
+    protected readonly string dataPath = Path.Combine(Path.GetTempPath(), "coloring-tests", Guid.NewGuid().ToString("N"));
+
+    protected GameTest()
+    {
+        typeof(AppContext).TypeInitializer.Invoke(null, null);
+        GameHelper.gameData = null;
+        typeof(SoundController).GetField("isSoundInit", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+        EngineHost.Reset();
+        Directory.CreateDirectory(dataPath);
+        Application.persistentDataPath = dataPath;
+    }
+
+    protected static string Scene => SceneManager.GetActiveScene().name;
+
+    protected static void RunUntil(Func<bool> done, float seconds = 10)
+    {
+        for (float t = 0; !done(); t += Time.deltaTime) {
+            if (t > seconds) throw new TimeoutException("condition not met in " + seconds + " s");
+            EngineHost.Frame();
+        }
+    }
+
+    // The splash runs, the launch view is activated and its stage list built.
+    protected void Launch()
+    {
+        Scenes.Start(dataPath);
+        RunUntil(() => Scene == "LaunchView" && AppContext.isLaunched, 30);
+    }
+
+    protected static void AssertNoErrors()
+    {
+        Assert.Empty(EngineHost.Errors);
+    }
+
+    public void Dispose()
+    {
+        EngineHost.Reset();
+        try { Directory.Delete(dataPath, true); } catch (IOException) { }
+    }
+}
