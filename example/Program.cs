@@ -32,10 +32,12 @@ public static class Program
         Console.WriteLine("scene " + Scene + ": " + stages.childCount + " stages, stage " + AppContext.currentGameIdx
             + ", mode " + GameHelper.gameData.LastMode);
 
+        Scenes.Tap("btn_close_prologue");
         Scenes.Tap(stages.GetChild(AppContext.currentGameIdx).gameObject);
         var palette = (SnapScrollContainer)null;
         RunUntil(() => Scene == "GameView" && (palette = UnityEngine.Object.FindObjectOfType<SnapScrollContainer>()) != null
             && palette.paletteButtons.Count > 0, 10, "the game view");
+        Scenes.Tap("btn_close_howtoplay");
         EngineHost.Run(1f);
         int stage = AppContext.currentGameIdx;
         var game = GameHelper.gameData.Games[stage];
@@ -62,13 +64,13 @@ public static class Program
         Console.WriteLine("scene " + Scene + ": stage " + AppContext.currentGameIdx + ", last mode " + GameHelper.gameData.LastMode);
 
         EngineHost.SendQuit();
-        Console.WriteLine("saved files:");
-        foreach (var file in Directory.GetFiles(dir, "*", SearchOption.AllDirectories).OrderBy(f => f)) {
-            Console.WriteLine("  " + Path.GetRelativePath(dir, file) + " (" + new FileInfo(file).Length + " bytes)");
-        }
+        var thumbnail = Path.Combine(dir, "coloring", GameHelper.gameData.ThumbnailName.Coloring + "_" + stage + ".png");
+        Console.WriteLine("saved files: game.dat (" + new FileInfo(Path.Combine(dir, "game.dat")).Length + " bytes), "
+            + string.Join(", ", Directory.GetDirectories(dir).Select(d => Path.GetFileName(d) + "/ (" + Directory.GetFiles(d).Length + " thumbnails)"))
+            + "; this stage's thumbnail: " + Path.GetRelativePath(dir, thumbnail));
         foreach (var e in EngineHost.Errors) Console.WriteLine("error in a game script: " + e.Message);
         bool ok = painted() && EngineHost.Errors.Count == 0 && File.Exists(Path.Combine(dir, "game.dat"))
-            && File.Exists(Path.Combine(dir, "coloring", GameHelper.gameData.ThumbnailName.Coloring + "_" + stage + ".png"));
+            && File.Exists(thumbnail);
         Console.WriteLine(ok ? "done" : "something is missing");
         return ok ? 0 : 1;
     }

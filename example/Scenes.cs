@@ -77,7 +77,7 @@ public static class Scenes
         "StoryCanvas/btn_prev_story : Image, Button", "StoryCanvas/btn_next_story : Image, Button",
         "StoryCanvas/btn_close_story : Image, Button",
         "NavigationCanvas : Canvas", "NavigationCanvas/StageText : Text", "NavigationCanvas/btn_prev : Image, Button",
-        "NavigationCanvas/btn_next : Image, Button", "NavigationCanvas/btn_show_story : Image, Button",
+        "NavigationCanvas/btn_next : Image, Button, SoundButton", "NavigationCanvas/btn_show_story : Image, Button",
         "NavigationCanvas/ico_stage_number : Image", "NavigationCanvas/ico_stage_number/star : Image",
         "NavigationCanvas/completed : Image", "NavigationCanvas/BackButton : Image, BackButton",
         "NavigationCanvas/StageModeButtonHandler : StageModeButtonHandler(coloringModeButton=" +
@@ -135,8 +135,8 @@ public static class Scenes
         "ColorPickerCanvas/Panel", "ColorPickerCanvas/Panel/Panel1", "ColorPickerCanvas/Panel/Panel1/HField : InputField",
         "ColorPickerCanvas/Panel/Panel2", "ColorPickerCanvas/Panel/Panel2/SField : InputField",
         "ColorPickerCanvas/Panel/Panel3", "ColorPickerCanvas/Panel/Panel3/VField : InputField",
-        "ColorPickerCanvas/Panel/PickerHBar@100,600 : Image, DraggableHbarContainer(direction=Vertical, " +
-            "thumbObject=ColorPickerCanvas/Panel/PickerHBar/HThumb, originalSize=100;600)",
+        "ColorPickerCanvas/Panel/PickerHBar@100,652 : Image, DraggableHbarContainer(direction=Vertical, " +
+            "thumbObject=ColorPickerCanvas/Panel/PickerHBar/HThumb, originalSize=100;652)",
         "ColorPickerCanvas/Panel/PickerHBar/HThumb@100,20 : Image",
         "ColorPickerCanvas/Panel/PickerBorder@630,630 : Image, DraggablePickerContainer(parentObject=ColorPickerCanvas/Panel/PickerBorder/Hue, " +
             "topTarget=ColorPickerCanvas/Panel/PickerBorder/Hue/Saturation, bottomTarget=ColorPickerCanvas/Panel/PickerBorder/Hue/Brightness, " +
@@ -157,7 +157,7 @@ public static class Scenes
     };
 
     static readonly string[][] Prefabs = {
-        new[] { "StageRawImage@1080,1080 : RawImage, StageImageButton" },
+        new[] { "StageRawImage@1080,1080 : RawImage, StageImageButton, SoundButton(clipType=StartSound)" },
         new[] { "StoryText@1068,1200", "StoryText/Lock : Image", "StoryText/Text : Text" },
         new[] { "TmpSVGRenderer : SVGRenderer, MeshFilter" },
         new[] { "PalettePanel@1080,340" },
@@ -189,8 +189,16 @@ public static class Scenes
             .Select(l => l.Replace("SelectUICanvas", "UICanvas"))));
         EngineHost.RegisterScene("GameView", () => {
             Build(Game.Concat(Settings));
-            // The colour picker's art: a vertical hue bar and the white saturation/brightness layers.
-            SetSprite("PickerHBar", 100, 600, (x, y) => Color.HSVToRGB(Mathf.Lerp(0.0139f, 0.98f, y / 599f), 1, 1));
+            // The reset and retouch buttons start hidden; a completion shows them.
+            foreach (var name in new[] { "ResetButton", "RetouchButton" }) GameObject.Find(name).SetActive(false);
+            // The pictures rest at the default scale, 250 above the centre (stages from 8 on keep this scale).
+            foreach (var name in new[] { "ColoringSVGCanvas", "CustomSVGCanvas" }) {
+                var rt = (RectTransform)GameObject.Find(name).transform;
+                rt.localScale = new Vector3(AppContext.DefaultCanvasScale, AppContext.DefaultCanvasScale, 1);
+                rt.anchoredPosition = new Vector2(0, 250);
+            }
+            // The colour picker's art: a vertical hue bar (hue over rows 29..622, as DraggableHbarContainer reads it) and the white saturation/brightness layers.
+            SetSprite("PickerHBar", 100, 652, (x, y) => Color.HSVToRGB(Mathf.Lerp(0.0139f, 0.98f, (y - 29) / 593f), 1, 1));
             SetSprite("Saturation", 450, 450, (x, y) => Color.white);
             SetSprite("Brightness", 450, 450, (x, y) => Color.white);
         });
@@ -201,13 +209,18 @@ public static class Scenes
         }
     }
 
-    // Unity's event system part: a tap on a UI object (pointer down, up, click on its handlers).
+    // Unity's event system part: a tap on a UI object (pointer down, up, click on its enabled handlers).
     public static void Tap(GameObject go)
     {
         var data = new PointerEventData(EventSystem.current) { position = go.transform.position };
-        foreach (var h in go.GetComponents<IPointerDownHandler>()) h.OnPointerDown(data);
-        foreach (var h in go.GetComponents<IPointerUpHandler>()) h.OnPointerUp(data);
-        foreach (var h in go.GetComponents<IPointerClickHandler>()) h.OnPointerClick(data);
+        foreach (var h in Handlers<IPointerDownHandler>(go)) h.OnPointerDown(data);
+        foreach (var h in Handlers<IPointerUpHandler>(go)) h.OnPointerUp(data);
+        foreach (var h in Handlers<IPointerClickHandler>(go)) h.OnPointerClick(data);
+    }
+
+    static IEnumerable<T> Handlers<T>(GameObject go)
+    {
+        return go.GetComponents<T>().Where(h => ((Behaviour)(object)h).isActiveAndEnabled).ToList();
     }
 
     public static void Tap(string name)

@@ -239,9 +239,12 @@ public class ColorPickerController : MonoBehaviour, IEventReceiver<ColorChangeEv
         float h = int.Parse(hText) / 360f;
         float s = int.Parse(sText) / 100f;
         float v = int.Parse(vText) / 100f;
-        Color _ = Color.HSVToRGB(h, s, v);
+        Color color = Color.HSVToRGB(h, s, v);
         GameObject.Find("PickerHBar").GetComponent<DraggableHbarContainer>().CalculatePosition2(h);
         GameObject.Find("PickerBorder").GetComponent<DraggablePickerContainer>().CalculatePosition(s, v);
+        // The typed colour is handed on as the picker's colour, by the Init event that Show raises too.
+        AppContext.currentH = h; AppContext.currentS = s; AppContext.currentV = v;
+        EventBus<ColorChangeEvent>.Raise(new ColorChangeEvent { mode = ColorChangeEvent.Mode.Init, color = color, h = h, s = s, v = v });
 
         return;
     }

@@ -75,7 +75,7 @@ public class SelectViewController : MonoBehaviour, IEventReceiver<SelectViewEven
             });
         }
 
-        AppContext.currentScene = "SelectView";
+        AppContext.currentScene = SceneManager.GetActiveScene().name;
 
         EventBus.Register(this);
         GameObject.Find("Curtain").GetComponent<Canvas>().enabled = false;

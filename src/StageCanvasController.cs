@@ -48,13 +48,13 @@ public class StageCanvasController : MonoBehaviour
             callback();
             SetGameStage();
 
-            // StageModeButton의 Position 정보 리셋
-            var stageModeButtons = GameObject.Find("StageModeButtonHandler").GetComponent<StageModeButtonHandler>();
-            stageModeButtons.SwitchPosition();
-
             // Any stageMode other than "coloring" is treated as Custom here.
             global::AppContext.gameMode =
                 stageMode.Equals("coloring") ? GameModeEvent.Mode.Coloring : GameModeEvent.Mode.Custom;
+
+            // StageModeButton의 Position 정보 리셋
+            var stageModeButtons = GameObject.Find("StageModeButtonHandler").GetComponent<StageModeButtonHandler>();
+            stageModeButtons.SwitchPosition();
         }));
     }
 

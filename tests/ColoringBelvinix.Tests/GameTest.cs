@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -10,11 +12,16 @@ using Xunit;
 // Every test starts from a reset engine, fresh game statics and a fresh persistentDataPath.
 public abstract class GameTest : IDisposable
 {
+    // AppContext's statics as a fresh run has them, restored before each test.
+    static readonly Dictionary<FieldInfo, object> appContextAtStart = typeof(AppContext)
+        .GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static)
+        .Where(f => !f.IsInitOnly && !f.IsLiteral).ToDictionary(f => f, f => f.GetValue(null));
+
     protected readonly string dataPath = Path.Combine(Path.GetTempPath(), "coloring-tests", Guid.NewGuid().ToString("N"));
 
     protected GameTest()
     {
-        typeof(AppContext).TypeInitializer.Invoke(null, null);
+        foreach (var f in appContextAtStart) f.Key.SetValue(null, f.Value);
         GameHelper.gameData = null;
         typeof(SoundController).GetField("isSoundInit", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
         EngineHost.Reset();

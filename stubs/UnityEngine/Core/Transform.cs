@@ -64,7 +64,16 @@ namespace UnityEngine {
                 return _parent == null ? m : _parent.localToWorldMatrix * m;
             }
         }
-        public Matrix4x4 worldToLocalMatrix => localToWorldMatrix.inverse;
+        // Inverted per level and per scale axis, as Unity does: a zero scale axis maps to 0 and the others still map.
+        public Matrix4x4 worldToLocalMatrix {
+            get {
+                var s = localScale;
+                var m = Matrix4x4.TRS(Vector3.zero, Quaternion.identity, new Vector3(Div(1, s.x), Div(1, s.y), Div(1, s.z)))
+                    * Matrix4x4.TRS(Vector3.zero, Quaternion.Inverse(localRotation), Vector3.one)
+                    * Matrix4x4.TRS(-localPosition, Quaternion.identity, Vector3.one);
+                return _parent == null ? m : m * _parent.worldToLocalMatrix;
+            }
+        }
         public Vector3 position {
             get => _parent == null ? localPosition : _parent.localToWorldMatrix.MultiplyPoint3x4(localPosition);
             set => localPosition = _parent == null ? value : _parent.worldToLocalMatrix.MultiplyPoint3x4(value);

@@ -127,7 +127,6 @@ namespace UnityEngine {
         public static Matrix4x4 TRS(Vector3 p, Quaternion q, Vector3 s) => new Matrix4x4(
             N.Matrix4x4.CreateScale(s.x, s.y, s.z) * N.Matrix4x4.CreateFromQuaternion(new N.Quaternion(q.x, q.y, q.z, q.w))
             * N.Matrix4x4.CreateTranslation(p.x, p.y, p.z));
-        public Matrix4x4 inverse => N.Matrix4x4.Invert(n, out var r) ? new Matrix4x4(r) : zero;
         public static Matrix4x4 operator *(Matrix4x4 a, Matrix4x4 b) => new Matrix4x4(b.n * a.n);
         public Vector3 MultiplyPoint(Vector3 v) {
             var r = N.Vector4.Transform(new N.Vector4(v.x, v.y, v.z, 1), n);
