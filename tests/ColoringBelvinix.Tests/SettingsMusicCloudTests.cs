@@ -45,6 +45,17 @@ public class SettingsMusicCloudTests : GameTest
         return tracks;
     }
 
+    // WWW answers in real time while frames run as fast as they can, so this waits on the clock.
+    static void RunUntilAnswered(Func<bool> done)
+    {
+        var clock = System.Diagnostics.Stopwatch.StartNew();
+        while (!done()) {
+            Assert.True(clock.Elapsed.TotalSeconds < 60, "no answer in 60 s");
+            EngineHost.Frame();
+            System.Threading.Thread.Sleep(1);
+        }
+    }
+
     // A server on this machine that WWW's network check reaches; with `up` false its port stays closed.
     sealed class Network : IDisposable
     {
@@ -241,7 +252,7 @@ public class SettingsMusicCloudTests : GameTest
             GameHelper.gameData.Settings.Bgm["bgm2"] = false;
             OpenSettings();
             Scenes.Tap("txt_data_save");
-            RunUntil(() => ToastHelper.LastText == "Saved.");
+            RunUntilAnswered(() => ToastHelper.LastText == "Saved.");
             Assert.False(Get<Canvas>("Curtain").enabled);
 
             foreach (var path in Directory.GetFileSystemEntries(dataPath).Where(p => !p.EndsWith("SavedGames")))
@@ -251,7 +262,7 @@ public class SettingsMusicCloudTests : GameTest
             Assert.False(GameHelper.gameData.Games[0].Asset.Coloring.IsCompleted);
             OpenSettings();
             Scenes.Tap("txt_data_load");
-            RunUntil(() => ToastHelper.LastText == "Data has been loaded.", 30);
+            RunUntilAnswered(() => ToastHelper.LastText == "Data has been loaded.");
             Assert.True(GameHelper.gameData.IsLoadCloudData && Saved.IsLoadCloudData);
             Assert.True(Saved.Games[0].Asset.Coloring.IsCompleted);
             Assert.Equal(shapes.Count, Saved.Games[0].Asset.Coloring.CompletedShape.Count);
@@ -262,7 +273,7 @@ public class SettingsMusicCloudTests : GameTest
             Assert.False(Get<Canvas>("SyncCanvas").enabled);
 
             Scenes.Tap("txt_data_load");
-            RunUntil(() => ToastHelper.Texts.Count(t => t == "Data has been loaded.") == 2, 30);
+            RunUntilAnswered(() => ToastHelper.Texts.Count(t => t == "Data has been loaded.") == 2);
             Assert.Contains("Data has already been loaded from the server.", ToastHelper.Texts);
         }
         AssertNoErrors();
@@ -276,13 +287,13 @@ public class SettingsMusicCloudTests : GameTest
         using (new Network(false)) {
             Scenes.Tap("txt_data_save");
             Scenes.Tap("txt_data_load");
-            RunUntil(() => ToastHelper.Texts.Count == 2);
+            RunUntilAnswered(() => ToastHelper.Texts.Count == 2);
         }
         Assert.All(ToastHelper.Texts, t => Assert.Equal("Please check the network status.", t));
         Assert.False(Directory.Exists(Path.Combine(dataPath, "SavedGames")));
         using (new Network(true)) {
             Scenes.Tap("txt_data_load");
-            RunUntil(() => ToastHelper.Texts.Count == 3);
+            RunUntilAnswered(() => ToastHelper.Texts.Count == 3);
         }
         Assert.Equal("There is no saved data.", ToastHelper.LastText);
         Assert.False(GameHelper.gameData.IsLoadCloudData);
