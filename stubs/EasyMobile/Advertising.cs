@@ -3,8 +3,8 @@ using System;
 using UnityEngine;
 
 namespace EasyMobile {
-    public enum InterstitialAdNetwork { None, Local }
-    public enum RewardedAdNetwork { None, Local }
+    public enum InterstitialAdNetwork { Local = 1 }
+    public enum RewardedAdNetwork { Local = 1 }
     public enum ShownAd { None, Interstitial, Rewarded }
 
     public sealed class AdPlacement {

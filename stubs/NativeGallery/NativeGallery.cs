@@ -3,7 +3,7 @@ using System.IO;
 using UnityEngine;
 
 public static class NativeGallery {
-    public enum Permission { Denied = 0, Granted = 1, ShouldAsk = 2 }
+    public enum Permission { Granted = 1 }
 
     public static Permission SaveImageToGallery(Texture2D image, string album, string filename) {
         string path = Path.Combine(Application.persistentDataPath, "Gallery", album, filename);

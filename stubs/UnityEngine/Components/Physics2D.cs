@@ -30,17 +30,12 @@ namespace UnityEngine {
     public struct RaycastHit2D {
         public Collider2D collider;
         public Vector2 point;
-        public Transform transform { get { return collider != null ? collider.transform : null; } }
-        public static implicit operator bool(RaycastHit2D hit) { return hit.collider != null; }
     }
 
     public struct Ray {
-        public Vector3 origin;
-        public Vector3 direction;
     }
 
     public struct RaycastHit {
-        public Vector3 point;
     }
 
     public static class Physics2D {

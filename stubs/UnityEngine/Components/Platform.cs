@@ -11,8 +11,6 @@ namespace UnityEngine {
         public string url { get; private set; }
         public string error { get; private set; }
         public byte[] bytes { get; private set; }
-        public string text { get { return bytes == null ? "" : System.Text.Encoding.UTF8.GetString(bytes); } }
-        public bool isDone { get { return done; } }
         public override bool keepWaiting { get { return !done; } }
 
         // COLORING_WWW_BASE, when set (e.g. http://127.0.0.1:8080), replaces the scheme and host.

@@ -1,7 +1,7 @@
 // Stand-in for Unity's cameras, canvases, renderers and meshes (not Unity's code): state plus one orthographic screen mapping.
 
 namespace UnityEngine {
-    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
+    public enum RenderMode { ScreenSpaceOverlay }
 
     public class Camera : Behaviour {
         public float orthographicSize = 5f;
@@ -44,7 +44,6 @@ namespace UnityEngine {
     }
 
     public class Renderer : Component {
-        public bool enabled = true;
     }
 
     public class SpriteRenderer : Renderer {

@@ -8,7 +8,7 @@ using WriteComponents = StbImageWriteSharp.ColorComponents;
 
 namespace UnityEngine {
     public enum TextureFormat { RGBA32 = 4, ETC2_RGBA8 = 47 }
-    public enum FilterMode { Point, Bilinear, Trilinear }
+    public enum FilterMode { Bilinear = 1 }
 
     public class Texture : Object {
         protected int w, h;

@@ -50,11 +50,9 @@ namespace UnityEngine {
             c.Step();
             return c;
         }
-        public void StopCoroutine(Coroutine routine) => routine?.Stop();
         public void StopAllCoroutines() { foreach (var c in routines.ToArray()) c.Stop(); }
 
         public void Invoke(string methodName, float time) => invokes.Add((methodName, Time.time + time, Time.frameCount));
-        public void CancelInvoke() => invokes.Clear();
         public void CancelInvoke(string methodName) => invokes.RemoveAll(i => i.name == methodName);
 
         internal void RunInvokes() {

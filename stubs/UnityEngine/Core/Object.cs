@@ -37,7 +37,6 @@ namespace UnityEngine {
             .SelectMany(g => type.IsInstanceOfType(g) ? new Object[] { g } : g.components.Where(type.IsInstanceOfType).Cast<Object>());
 
         public static T Instantiate<T>(T original) where T : Object => (T)Copy(original, null, false);
-        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Copy(original, parent, false);
         public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object =>
             (T)Copy(original, parent, worldPositionStays);
 
@@ -132,7 +131,6 @@ namespace UnityEngine {
         }
 
         public Transform transform => _transform;
-        public GameObject gameObject => this;
         public bool activeSelf => _activeSelf;
         public bool activeInHierarchy =>
             !destroyed && _activeSelf && (_transform._parent == null ? !prefab : _transform._parent.gameObject.activeInHierarchy);
@@ -230,11 +228,8 @@ namespace UnityEngine {
         public Transform transform => _go?._transform;
         public override string name { get => _go?.name; set { if (_go != null) _go.name = value; } }
         public T GetComponent<T>() => _go.GetComponent<T>();
-        public Component GetComponent(Type type) => _go.GetComponent(type);
-        public T[] GetComponents<T>() => _go.GetComponents<T>();
         public T GetComponentInChildren<T>(bool includeInactive = false) => _go.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => _go.GetComponentsInChildren<T>(includeInactive);
-        public T GetComponentInParent<T>() => _go.GetComponentInParent<T>();
     }
 
     public class Behaviour : Component {

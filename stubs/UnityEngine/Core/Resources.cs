@@ -88,7 +88,7 @@ namespace UnityEngine {
 }
 
 namespace UnityEngine.SceneManagement {
-    public enum LoadSceneMode { Single, Additive }
+    public enum LoadSceneMode { Single }
 
     public struct Scene {
         public string name { get; internal set; }
@@ -96,9 +96,7 @@ namespace UnityEngine.SceneManagement {
 
     public static class SceneManager {
         public static Scene GetActiveScene() => new Scene { name = EngineHost.activeScene };
-        public static void LoadScene(string sceneName) => EngineHost.RequestLoad(sceneName);
         public static void LoadScene(string sceneName, LoadSceneMode mode) => EngineHost.RequestLoad(sceneName);
         public static AsyncOperation LoadSceneAsync(string sceneName) => EngineHost.LoadAsync(sceneName);
-        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) => EngineHost.LoadAsync(sceneName);
     }
 }

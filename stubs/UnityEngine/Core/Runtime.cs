@@ -8,9 +8,6 @@ namespace UnityEngine {
         public static int frameCount { get; private set; }
         public static float time { get; private set; }
         public static float deltaTime => EngineHost.FrameTime;
-        public static float unscaledTime => time;
-        public static float unscaledDeltaTime => deltaTime;
-        public static float realtimeSinceStartup => time;
         internal static void Advance() { frameCount++; time = frameCount * EngineHost.FrameTime; }
         internal static void Reset() { frameCount = 0; time = 0; }
     }
@@ -23,12 +20,10 @@ namespace UnityEngine {
         public Vector2 deltaPosition { get; set; }
         public TouchPhase phase { get; set; }
         public float radius { get; set; }
-        public int tapCount { get; set; }
     }
 
     public enum KeyCode {
-        None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32,
-        UpArrow = 273, DownArrow = 274, RightArrow = 275, LeftArrow = 276, Mouse0 = 323, Mouse1 = 324
+        Escape = 27
     }
 
     public static class Input {
@@ -38,14 +33,10 @@ namespace UnityEngine {
         internal static readonly HashSet<KeyCode> keys = new HashSet<KeyCode>(), keysDown = new HashSet<KeyCode>(), keysUp = new HashSet<KeyCode>();
 
         public static Vector3 mousePosition => mouse;
-        public static bool GetMouseButton(int button) => held[button];
         public static bool GetMouseButtonDown(int button) => down[button];
         public static bool GetMouseButtonUp(int button) => up[button];
         public static int touchCount => touchList.Count;
         public static Touch GetTouch(int index) => touchList[index];
-        public static Touch[] touches => touchList.ToArray();
-        public static bool GetKey(KeyCode key) => keys.Contains(key);
-        public static bool GetKeyDown(KeyCode key) => keysDown.Contains(key);
         public static bool GetKeyUp(KeyCode key) => keysUp.Contains(key);
 
         internal static void EndFrame() {
@@ -66,15 +57,11 @@ namespace UnityEngine {
     }
 
     public enum RuntimePlatform {
-        OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11,
-        LinuxPlayer = 13, LinuxEditor = 16, WebGLPlayer = 17
+        Android = 11
     }
 
     public enum SystemLanguage {
-        Afrikaans, Arabic, Basque, Belarusian, Bulgarian, Catalan, Chinese, Czech, Danish, Dutch, English, Estonian,
-        Faroese, Finnish, French, German, Greek, Hebrew, Hungarian, Icelandic, Indonesian, Italian, Japanese, Korean,
-        Latvian, Lithuanian, Norwegian, Polish, Portuguese, Romanian, Russian, SerboCroatian, Slovak, Slovenian,
-        Spanish, Swedish, Thai, Turkish, Ukrainian, Vietnamese, ChineseSimplified, ChineseTraditional, Unknown
+        English = 10, Japanese = 22, Korean = 23
     }
 
     // Paths, platform and language are set by the host; Quit and OpenURL are recorded on EngineHost.
@@ -127,9 +114,7 @@ namespace UnityEngine {
 
     public class TextAsset : Object {
         readonly byte[] data;
-        public TextAsset(string text) : this(System.Text.Encoding.UTF8.GetBytes(text ?? "")) { }
         internal TextAsset(byte[] bytes) { data = bytes; }
         public string text => System.Text.Encoding.UTF8.GetString(data).TrimStart('\uFEFF');
-        public byte[] bytes => data;
     }
 }

@@ -13,7 +13,6 @@ namespace UnityEngine {
 
         public virtual Vector3 localPosition { get => _localPosition; set => _localPosition = value; }
         public Transform parent { get => _parent; set => SetParent(value, true); }
-        public Transform root { get { var t = this; while (t._parent != null) t = t._parent; return t; } }
         public int childCount => children.Count;
         public Transform GetChild(int index) => children[index];
         public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
@@ -46,8 +45,6 @@ namespace UnityEngine {
             l.Remove(this);
             l.Insert(Math.Max(0, Math.Min(index, l.Count)), this);
         }
-        public void SetAsFirstSibling() => SetSiblingIndex(0);
-        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
 
         public Transform Find(string n) {
             var t = this;
@@ -97,7 +94,6 @@ namespace UnityEngine {
 
     // localPosition follows anchoredPosition from the anchors and pivot in the parent's rect, as in Unity.
     public class RectTransform : Transform {
-        public enum Axis { Horizontal, Vertical }
         public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
         public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
         public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
@@ -129,20 +125,6 @@ namespace UnityEngine {
                 sizeDelta -= d;
                 anchoredPosition += Vector2.Scale(d, Vector2.one - pivot);
             }
-        }
-        public Vector2 offsetMax {
-            get => anchoredPosition + Vector2.Scale(sizeDelta, Vector2.one - pivot);
-            set {
-                var d = value - offsetMax;
-                sizeDelta += d;
-                anchoredPosition += Vector2.Scale(d, pivot);
-            }
-        }
-        public void SetSizeWithCurrentAnchors(Axis axis, float size) {
-            int i = (int)axis;
-            var s = sizeDelta;
-            s[i] = size - ParentRect.size[i] * (anchorMax[i] - anchorMin[i]);
-            sizeDelta = s;
         }
 
         internal override void CopyLocal(Transform to) {
