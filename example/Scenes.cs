@@ -209,9 +209,11 @@ public static class Scenes
         }
     }
 
-    // Unity's event system part: a tap on a UI object (pointer down, up, click on its enabled handlers).
+    // Unity's event system part: a tap on a UI object selects it, or clears the selection when it is
+    // not selectable (a typed field loses focus), then pointer down, up, click on its enabled handlers.
     public static void Tap(GameObject go)
     {
+        EventSystem.current?.SetSelectedGameObject(go.GetComponent<Selectable>() != null ? go : null);
         var data = new PointerEventData(EventSystem.current) { position = go.transform.position };
         foreach (var h in Handlers<IPointerDownHandler>(go)) h.OnPointerDown(data);
         foreach (var h in Handlers<IPointerUpHandler>(go)) h.OnPointerUp(data);

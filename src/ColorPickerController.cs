@@ -57,7 +57,18 @@ public class ColorPickerController : MonoBehaviour, IEventReceiver<ColorChangeEv
           h = (float)System.Math.Round((double) h, 2); 
           
           transform.Find("Panel").Find("Panel1").Find("HField").GetComponent<InputField>().text = ((int)(h * 360)).ToString();
-        } else if(e.mode == ColorChangeEvent.Mode.ColorBar) {//Mode.Init은 처리할 필요 없음
+        } else if(e.mode == ColorChangeEvent.Mode.Init) {
+          // The fields show the colour the picker opens with, but are left as typed while the user types in one.
+          InputField hField = transform.Find("Panel").Find("Panel1").Find("HField").GetComponent<InputField>();
+          InputField sField = transform.Find("Panel").Find("Panel2").Find("SField").GetComponent<InputField>();
+          InputField vField = transform.Find("Panel").Find("Panel3").Find("VField").GetComponent<InputField>();
+          if (hField.isFocused || sField.isFocused || vField.isFocused) {
+            return;
+          }
+          hField.text = ((int)System.Math.Round(e.h * 360)).ToString();
+          sField.text = ((int)System.Math.Round(e.s * 100)).ToString();
+          vField.text = ((int)System.Math.Round(e.v * 100)).ToString();
+        } else if(e.mode == ColorChangeEvent.Mode.ColorBar) {
           if (e.colorBarIndex == 0) {
             // Only the first colour bar moves the hue handle. The saturation and brightness handle
             // is always repositioned.
@@ -233,9 +244,8 @@ public class ColorPickerController : MonoBehaviour, IEventReceiver<ColorChangeEv
         Debug.Log("hText: " + hText);
         Debug.Log("sText: " + sText);
         Debug.Log("vText: " + vText);
-        // This uses int.Parse, so non-numeric text or a field never filled throws here. The
-        // empty-text check covers only the field that was just edited. H is in 0..360 and S and V
-        // are in 0..100, so 180/50/100 maps to 0.5/0.5/1.
+        // This uses int.Parse, so non-numeric text throws here; Show fills all three fields. H is
+        // in 0..360 and S and V are in 0..100, so 180/50/100 maps to 0.5/0.5/1.
         float h = int.Parse(hText) / 360f;
         float s = int.Parse(sText) / 100f;
         float v = int.Parse(vText) / 100f;

@@ -185,7 +185,7 @@ public class SnapScrollContainer : MonoBehaviour
         prePannel.GetChild(preColorLength).transform.Find("AddImage").GetComponent<ProceduralImage>().enabled = false;
         prePannel.GetChild(preColorLength).transform.Find("InnerCircle").GetComponent<ProceduralImage>().enabled = true;
 
-        prePannel.GetChild(preColorLength).transform.Find("Text").GetComponent<Text>().text = (colorLength + 1).ToString();
+        prePannel.GetChild(preColorLength).transform.Find("Text").GetComponent<Text>().text = scrollRect.content.GetComponentsInChildren<PaletteButton>().Length.ToString();
         prePannel.GetChild(preColorLength).transform.Find("InfoTextBg").GetComponent<ProceduralImage>().enabled = false;
         prePannel.GetChild(preColorLength).transform.Find("InfoTextBg").Find("InfoTextInnerBg").GetComponent<ProceduralImage>().enabled = false;
         prePannel.GetChild(preColorLength).transform.Find("InfoText").GetComponent<Text>().text = "";
@@ -231,7 +231,7 @@ public class SnapScrollContainer : MonoBehaviour
 
         var go = Instantiate(paletteButtonPrefab, pannel.transform, false);
         go.GetComponent<PaletteButton>().color = Color.white;
-        go.GetComponent<PaletteButton>().idx = scrollRect.content.childCount-1;
+        go.GetComponent<PaletteButton>().idx = scrollRect.content.GetComponentsInChildren<PaletteButton>().Length-1;
         go.GetComponent<PaletteButton>().type = PaletteButton.Type.CustomPaletteAdd;
 
         go.transform.Find("AddImage").GetComponent<ProceduralImage>().enabled = true;

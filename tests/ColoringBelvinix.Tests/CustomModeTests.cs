@@ -123,29 +123,49 @@ public class CustomModeTests : GameTest
         AssertNoErrors();
     }
 
+    static string Field(string name) => GameObject.Find(name).GetComponent<InputField>().text;
+
+    static void Type(string field, string text)
+    {
+        Scenes.Tap(field);
+        GameObject.Find(field).GetComponent<InputField>().text = text;
+    }
+
+    // The fields show the colour the picker opens with, so typing one field keeps the others' values.
     [Fact]
     public void TypedHsvFieldsSetThePickerColourAndCancelLeavesTheSlot()
     {
         OpenCustom();
-        var slot = Slots[0];
         var selected = GameObject.Find("SelectedColor").GetComponent<Image>();
-        LongPress(slot.gameObject);
+        LongPress(Slots[0].gameObject);
         EngineHost.Run(0.2f);
-        PressAt("PickerHBar", new Vector2(0, 150));
-        PressAt("PickerBorder", new Vector2(100, -50));
-        foreach (var (field, text) in new[] { ("HField", "200"), ("SField", "50"), ("VField", "80") }) {
-            Scenes.Tap(field);
-            GameObject.Find(field).GetComponent<InputField>().text = text;
-        }
-        Assert.Equal(Hex(Color.HSVToRGB(200f / 360f, 0.5f, 0.8f)), Hex(selected.color));
+        Color.RGBToHSV(Slots[0].color, out var h0, out var s0, out var v0);
+        // The hue goes through the bar art's rows when the picker first opens.
+        Assert.InRange(float.Parse(Field("HField")), h0 * 360 - 2, h0 * 360 + 2);
+        Assert.Equal((Mathf.Round(s0 * 100), Mathf.Round(v0 * 100)), (float.Parse(Field("SField")), float.Parse(Field("VField"))));
+        Type("HField", "200");
+        Type("VField", "80");
+        Assert.Equal(Hex(Color.HSVToRGB(200f / 360f, Mathf.Round(s0 * 100) / 100, 0.8f)), Hex(selected.color));
+        Assert.Equal("200", Field("HField"));
         var thumb = GameObject.Find("PickerBorder").GetComponent<DraggablePickerContainer>().thumbObject.transform;
-        Assert.Equal(GameObject.Find("PickerBorder").transform.TransformPoint(new Vector2(0, 630 * 0.8f - 315)), thumb.position);
+        Assert.Equal(GameObject.Find("PickerBorder").transform.TransformPoint(new Vector2(630 * Mathf.Round(s0 * 100) / 100 - 315, 630 * 0.8f - 315)), thumb.position);
 
         Scenes.Tap("ColorPickerCancel");
         EngineHost.Run(0.2f);
         Assert.False(GameObject.Find("ColorPickerCanvas").GetComponent<ColorPickerController>().IsShow());
-        Assert.Equal("#E84C3D", Hex(slot.color));
+        Assert.Equal("#E84C3D", Hex(Slots[0].color));
         Assert.Equal("#E84C3D", GameHelper.gameData.Palettes[AppContext.currentGameIdx].Colors["0"]);
+
+        LongPress(Slots[1].gameObject);
+        EngineHost.Run(0.2f);
+        Color.RGBToHSV(Slots[1].color, out var h1, out var s1, out var v1);
+        Assert.Equal(Mathf.Round(v1 * 100).ToString(), Field("VField"));
+        Type("HField", "200");
+        var typed = Hex(Color.HSVToRGB(200f / 360f, Mathf.Round(s1 * 100) / 100, Mathf.Round(v1 * 100) / 100));
+        Assert.Equal(typed, Hex(selected.color));
+        Scenes.Tap("ColorPickerOk");
+        EngineHost.Run(0.2f);
+        Assert.Equal(typed, GameHelper.gameData.Palettes[AppContext.currentGameIdx].Colors["1"]);
         AssertNoErrors();
     }
 
@@ -180,6 +200,47 @@ public class CustomModeTests : GameTest
         Assert.Equal(PaletteButton.Type.CustomPaletteAdd, Slots.Last().type);
         Assert.Equal(9, GameHelper.gameData.Palettes[stage].TotalLength);
         Assert.Contains("\"totalLength\":9", System.IO.File.ReadAllText(System.IO.Path.Combine(dataPath, AppContext.gameDataPath)));
+        AssertNoErrors();
+    }
+
+    // Each added slot takes the next number, so its colour is saved under its own key.
+    [Fact]
+    public void TwoAddedSlotsKeepTheirOwnColoursAndNumbersAcrossARelaunch()
+    {
+        OpenCustom();
+        for (int n = 0; n < 2; n++) {
+            Scenes.Tap(Slots.Last().gameObject);
+            Advertising.FinishShownAd();
+            EngineHost.Run(0.2f);
+        }
+        var added = Slots.Skip(8).Take(2).ToArray();
+        Assert.Equal(new[] { 8, 9, 10 }, Slots.Skip(8).Select(b => b.idx));
+        Assert.Equal(new[] { "9", "10" }, added.Select(b => b.transform.Find("Text").GetComponent<Text>().text));
+        var picked = new string[2];
+        var shapes = new[] { Shapes[0], Shapes[1] };
+        for (int n = 0; n < 2; n++) {
+            LongPress(added[n].gameObject);
+            EngineHost.Run(0.2f);
+            PressAt("PickerHBar", new Vector2(0, 100 * n));
+            PressAt("PickerBorder", new Vector2(100, -50 * n));
+            Scenes.Tap("ColorPickerOk");
+            EngineHost.Run(0.2f);
+            picked[n] = Hex(added[n].color);
+            Scenes.Tap(added[n].gameObject);
+            TapShape(shapes[n]);
+
+        }
+        Assert.NotEqual(picked[0], picked[1]);
+
+        Scenes.Tap("BackButton");
+        RunUntil(() => Scene == "SelectView");
+        FreshStatics();
+        Launch();
+        OpenCustom(false);
+        Assert.Equal(11, Slots.Length);
+        Assert.Equal("#E84C3D", Hex(Slots[0].color));
+        Assert.Equal(picked, new[] { Hex(Slots[8].color), Hex(Slots[9].color) });
+        Assert.Equal(picked, shapes.Select(shape => Hex(Shape(shape.fill.id).fill.color)));
         AssertNoErrors();
     }
 

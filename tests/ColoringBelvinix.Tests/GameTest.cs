@@ -21,12 +21,18 @@ public abstract class GameTest : IDisposable
 
     protected GameTest()
     {
-        foreach (var f in appContextAtStart) f.Key.SetValue(null, f.Value);
-        GameHelper.gameData = null;
-        typeof(SoundController).GetField("isSoundInit", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+        FreshStatics();
         EngineHost.Reset();
         Directory.CreateDirectory(dataPath);
         Application.persistentDataPath = dataPath;
+    }
+
+    // The game's statics as a new run of the app has them.
+    protected static void FreshStatics()
+    {
+        foreach (var f in appContextAtStart) f.Key.SetValue(null, f.Value);
+        GameHelper.gameData = null;
+        typeof(SoundController).GetField("isSoundInit", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
     }
 
     protected static string Scene => SceneManager.GetActiveScene().name;
