@@ -1546,14 +1546,14 @@ using SVGImporter;
         /// Rebuilds the Normal mode layers. It does nothing in Custom mode, so GetCanvasImage
         /// leaves custom layers alone.
         /// </summary>
-        void ResetColoringGame()
+        public void ResetColoringGame()
         {
             if (AppContext.gameMode != GameModeEvent.Mode.Normal) return;
 
             coloringSvgCanvas.GetComponent<SVGCanvas>().InitLayers();
         }
         
-        void ResetCustomGame()
+        public void ResetCustomGame()
         {
             if (AppContext.gameMode != GameModeEvent.Mode.Custom) return;
 

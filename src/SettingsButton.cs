@@ -523,6 +523,10 @@ public class SettingsButton : MonoBehaviour, IPointerClickHandler
       GameObject.Find("SelectUICanvas").GetComponent<SelectViewController>().RefreshView();
     } else if (AppContext.currentScene.Equals("SelectView")) {
       GameObject.Find("UICanvas").GetComponent<SelectViewController>().RefreshView();
+    } else if (AppContext.currentScene.Equals("GameView")) {
+      // The thumbnails were drawn on the open picture's asset: it shows the loaded progress again.
+      GameObject.Find("GameController").GetComponent<GameController>().ResetColoringGame();
+      GameObject.Find("GameController").GetComponent<GameController>().ResetCustomGame();
     }
 
     callback();
@@ -759,8 +763,7 @@ public class SettingsButton : MonoBehaviour, IPointerClickHandler
 
   /// <summary>
   /// Pushes the loaded settings onto the toggles. Setting isOn fires the listeners that are already
-  /// attached, which save the data again and refresh the sound. Press-and-hold is not refreshed
-  /// here.
+  /// attached, which save the data again and refresh the sound.
   /// </summary>
   private void RefreshToggleButton()
   {
@@ -785,5 +788,8 @@ public class SettingsButton : MonoBehaviour, IPointerClickHandler
     }else{
       vibration.GetComponent<Toggle>().isOn = (bool)GameHelper.gameData.Settings.Vibrator;
     }
+
+    // Press-and-hold: unset counts as on
+    GameObject.Find("toggle_press_hold").GetComponent<Toggle>().isOn = GameHelper.IsPressAndHold();
   }
 }

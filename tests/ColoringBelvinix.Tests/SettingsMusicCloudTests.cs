@@ -279,6 +279,51 @@ public class SettingsMusicCloudTests : GameTest
         AssertNoErrors();
     }
 
+    // A load in the game view: the open picture shows the loaded progress, the toggles the loaded settings.
+    [Fact]
+    public void LoadInTheGameViewRestoresTheOpenPictureAndThePressAndHoldToggle()
+    {
+        using (new Network(true)) {
+            Launch();
+            Scenes.Tap(GameObject.Find("StageContent").transform.GetChild(0).gameObject);
+            RunUntil(() => Scene == "GameView");
+            EngineHost.Run(1f);
+            var canvas = GameObject.Find("ColoringSVGCanvas");
+            var palette = Get<SnapScrollContainer>("ColoringScrollView").paletteButtons;
+            var svg = canvas.GetComponent<SVGImporter.SVGRenderer>().vectorGraphics;
+            SVGImporter.SVGShape Shape(string id) => svg.layers.SelectMany(l => l.shapes).First(x => x.fill.id == id);
+            void Paint(string cls, string id) {
+                Scenes.Tap(palette[cls].gameObject);
+                Scenes.TapScreen(Scenes.ScreenPointOf(canvas.transform, Shape(id)));
+            }
+            Paint("st0", "s1");
+            Paint("st0", "s4");
+            OpenSettings();
+            Get<Toggle>("toggle_press_hold").isOn = false;
+            Scenes.Tap("txt_data_save");
+            RunUntilAnswered(() => ToastHelper.LastText == "Saved.");
+            Get<Toggle>("toggle_press_hold").isOn = true;
+            Scenes.Tap("btn_settings_close");
+            EngineHost.Run(1.1f);
+            Paint("st1", "s2");
+            Assert.True(Shape("s2").fill.isPainted);
+
+            OpenSettings();
+            Scenes.Tap("txt_data_load");
+            RunUntilAnswered(() => ToastHelper.LastText == "Data has been loaded.");
+            Assert.False(Get<Toggle>("toggle_press_hold").isOn);
+            var org = svg.orgLayers.SelectMany(l => l.shapes).ToDictionary(x => x.fill.id, x => x.fill.color);
+            Assert.All(new[] { "s1", "s4" }, id => Assert.True(Shape(id).fill.isPainted && Shape(id).fill.color.Equals(org[id])));
+            Assert.False(Shape("s2").fill.isPainted);
+            Assert.Equal(Color.white, (Color)Shape("s2").fill.color);
+            Scenes.Tap("btn_settings_close");
+            EngineHost.Run(1.1f);
+            Paint("st1", "s2");
+            Assert.True(Shape("s2").fill.isPainted && Shape("s2").fill.color.Equals(org["s2"]));
+        }
+        AssertNoErrors();
+    }
+
     [Fact]
     public void NoNetworkAndNoSavedDataEachGiveTheirToast()
     {
