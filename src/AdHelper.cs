@@ -79,6 +79,7 @@ public class AdHelper : Singleton<AdHelper> {
         // Time spent in the background also counts toward the cooldown: 180 - 200 s away sets
         // isReady at once.
         timeRemaining -= awaySeconds;
+        _startTime = DateTime.Now;
 
         if (timeRemaining <= 0) {
             isReady = true;

@@ -532,12 +532,13 @@ using SVGImporter;
         }
 
         /// <summary>
-        /// A skipped ad gives no reward and leaves isShowingRewaredAd true, so the Android back key
-        /// stays blocked until an ad is completed.
+        /// A skipped ad gives no reward; the back key is unlocked again, as after a completed ad.
         /// </summary>
         private void OnRewardedAdSkipped(RewardedAdNetwork network, AdPlacement placement)
         {
             Advertising.LoadRewardedAd();
+
+            isShowingRewaredAd = false;
         }
         public void OnEvent(SettingsEvent e)
         {

@@ -93,6 +93,22 @@ public class RulesAndDataTests : GameTest
         Thread.Sleep(2100);
         EngineHost.SendFocus(true);
         Assert.True(Ads.IsInterstitialAdReadyShow());
+
+        // Two trips away, each after some play: each pause takes off only the play since the last return.
+        typeof(AdHelper).GetField("TARGET_DURATION_SEC", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Ads, 3);
+        Ads.ShowInterstitialAd();
+        Advertising.FinishShownAd();
+        foreach (int ms in new[] { 300, 100 }) {
+            Thread.Sleep(ms);
+            EngineHost.Run(ms / 1000f);
+            EngineHost.SendPause(true);
+            Thread.Sleep(ms);
+            EngineHost.SendFocus(true);
+        }
+        EngineHost.Run(2f);
+        Assert.False(Ads.IsInterstitialAdReadyShow());
+        EngineHost.Run(0.4f);
+        Assert.True(Ads.IsInterstitialAdReadyShow());
         AssertNoErrors();
     }
 

@@ -178,6 +178,15 @@ public class StageListTests : GameTest
         Scenes.Tap("BackButton");
         Assert.Equal(ShownAd.None, Advertising.Showing);
         RunUntil(() => Scene == "SelectView");
+
+        // A skipped rewarded ad (the reset of a completed picture) leaves the back key working.
+        GameHelper.gameData.Games[0].Asset.Coloring.IsCompleted = true;
+        EnterGame();
+        Scenes.Tap("ResetButton");
+        Assert.Equal(ShownAd.Rewarded, Advertising.Showing);
+        Advertising.SkipShownAd();
+        BackKey();
+        RunUntil(() => Scene == "SelectView");
         AssertNoErrors();
     }
 
