@@ -34,7 +34,7 @@ public static class Scenes
         "GameStoryView/StoryPanel : Image", "GameStoryView/StoryPanel/Content",
         "GameStoryView/StoryPanel/Content/GameStoryText : Text", "GameStoryView/btn_close_gamestory : Image, Button",
         "PopupCanvas : Canvas, ModePopupDialog",
-        "PopupCanvas/popup_custom_mode : Image", "PopupCanvas/popup_coloring_mode : Image",
+        "PopupCanvas/popup_custom_mode : Image(color=#FFFFFF00)", "PopupCanvas/popup_coloring_mode : Image(color=#FFFFFF00)",
         "Tutorial : Canvas(enabled=false), Tutorial(tutorialType=CustomModeTutorial, maskOverlay=Tutorial/Mask, " +
             "tutorialLayer=Tutorial/Layer, handImage=Tutorial/Hand, tutorialText=Tutorial/Text, closeButton=Tutorial/Close)",
         "Tutorial/Mask : Image", "Tutorial/Layer : Image", "Tutorial/Hand : Image", "Tutorial/Text : Text",
@@ -181,6 +181,8 @@ public static class Scenes
         EngineHost.RegisterScene("Splash", () => {
             Build(Splash);
             GameObject.Find("RateCanvas").transform.Find("Panel").localScale = Vector3.zero;
+            // The mode popups rest hidden (scale 0, and transparent in the table) until a mode switch plays one.
+            foreach (var name in new[] { "popup_custom_mode", "popup_coloring_mode" }) GameObject.Find(name).transform.localScale = Vector3.zero;
         });
         EngineHost.RegisterScene("LaunchView", () => Build(Launch.Concat(Settings)));
         EngineHost.RegisterScene("SelectView", () => Build(Launch.Concat(Settings)

@@ -127,7 +127,8 @@ public class StageListTests : GameTest
         WriteThumbnail("custom", 0, 8, new Color(0, 1, 0));
         WriteThumbnail("custom", 6, 8, Color.blue);
         WriteThumbnail("coloring", 6, 4, Color.red);
-        foreach (var name in new[] { "popup_custom_mode", "popup_coloring_mode" }) GameObject.Find(name).transform.localScale = Vector3.zero;
+        var popups = new[] { "popup_custom_mode", "popup_coloring_mode" }.Select(GameObject.Find).ToArray();
+        Assert.All(popups, p => Assert.True(p.transform.localScale == Vector3.zero && p.GetComponent<Image>().color.a == 0));
         var texture = StageTexture(6);
 
         Scenes.Tap("CustomModeButton");
@@ -140,8 +141,10 @@ public class StageListTests : GameTest
         Assert.Equal("73649A", ColorUtility.ToHtmlStringRGB(GameObject.Find("SelectTopImage").GetComponent<Image>().color));
         Assert.Equal(1f, GameObject.Find("CustomModeButton").GetComponentInChildren<Text>().color.a, 3);
         Assert.Equal(0f, GameObject.Find("ColoringModeButton").GetComponentInChildren<Text>().color.a, 3);
-        Assert.True(GameObject.Find("popup_custom_mode").transform.localScale.x > 0.5f);
-        Assert.Equal(0f, GameObject.Find("popup_coloring_mode").transform.localScale.x);
+        Assert.True(popups[0].transform.localScale.x > 0.5f && popups[0].GetComponent<Image>().color.a > 0.5f);
+        Assert.Equal(0f, popups[1].transform.localScale.x);
+        EngineHost.Run(2.5f);
+        Assert.Equal(0f, popups[0].transform.localScale.x);
 
         Scenes.Tap("ColoringModeButton");
         Assert.Equal("coloring", Saved.LastMode);
