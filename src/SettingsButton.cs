@@ -524,7 +524,7 @@ public class SettingsButton : MonoBehaviour, IPointerClickHandler
     } else if (AppContext.currentScene.Equals("SelectView")) {
       GameObject.Find("UICanvas").GetComponent<SelectViewController>().RefreshView();
     } else if (AppContext.currentScene.Equals("GameView")) {
-      // The thumbnails were drawn on the open picture's asset: it shows the loaded progress again.
+      // The open picture shows the loaded progress again (the thumbnails were drawn on its asset too).
       GameObject.Find("GameController").GetComponent<GameController>().ResetColoringGame();
       GameObject.Find("GameController").GetComponent<GameController>().ResetCustomGame();
     }
