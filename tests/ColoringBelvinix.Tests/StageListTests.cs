@@ -11,16 +11,6 @@ using Xunit;
 // Jobs 2, 3, 4 and 11 and the Android back key: the stage list, browsing, the mode switch, leaving a game.
 public class StageListTests : GameTest
 {
-    // A new run of the app: the statics the launch reads start over.
-    static void Restart()
-    {
-        AppContext.isLaunched = false;
-        AppContext.thumbnails = null;
-        AppContext.currentScene = "LaunchView";
-        AppContext.gameMode = GameModeEvent.Mode.Coloring;
-        GameHelper.gameData = null;
-    }
-
     static Transform Stages => GameObject.Find("StageContent").transform;
     static Texture StageTexture(int i) => Stages.GetChild(i).GetComponent<RawImage>().texture;
     static string Label => GameObject.Find("StageText").GetComponent<Text>().text;
@@ -71,7 +61,7 @@ public class StageListTests : GameTest
         Scenes.Tap("CustomModeButton");
         EngineHost.Run(0.6f);
         WriteThumbnail("custom", 5, 8, Color.red);
-        Restart();
+        FreshStatics();
         Launch();
         Assert.Equal(12, Stages.childCount);
         var tex = (Texture2D)StageTexture(5);
