@@ -4,12 +4,15 @@ using EasyMobile;
 using ColoringBelvinix.Event;
 
 /// <summary>
-/// Subscribes on every enable and never unsubscribes, so each extra enable adds another handler
-/// call per completed ad.
+/// Listens for completed interstitials while enabled.
 /// </summary>
 public class AdController : MonoBehaviour {
     void OnEnable() {
         Advertising.InterstitialAdCompleted += InterstitialAdCompleted;
+    }
+
+    void OnDisable() {
+        Advertising.InterstitialAdCompleted -= InterstitialAdCompleted;
     }
 
     void InterstitialAdCompleted(InterstitialAdNetwork network, AdPlacement placement) {

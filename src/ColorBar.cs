@@ -50,6 +50,7 @@ public class ColorBar : MonoBehaviour, IEventReceiver<ColorChangeEvent>, IPointe
         {
             // -1 tells UpdateThumb to skip a channel, so picker events never move the hue thumb.
             UpdateThumb(-1, e.s, e.v);
+            UpdateBar();
         }
         else if (e.mode == ColorChangeEvent.Mode.ColorBar)
         {

@@ -244,11 +244,16 @@ public class ColorPickerController : MonoBehaviour, IEventReceiver<ColorChangeEv
         Debug.Log("hText: " + hText);
         Debug.Log("sText: " + sText);
         Debug.Log("vText: " + vText);
-        // This uses int.Parse, so non-numeric text throws here; Show fills all three fields. H is
-        // in 0..360 and S and V are in 0..100, so 180/50/100 maps to 0.5/0.5/1.
-        float h = int.Parse(hText) / 360f;
-        float s = int.Parse(sText) / 100f;
-        float v = int.Parse(vText) / 100f;
+        // A field that does not hold a whole number yet (a lone minus sign) leaves the colour as it
+        // is. H is in 0..360 and S and V are in 0..100, so 180/50/100 maps to 0.5/0.5/1.
+        int hValue, sValue, vValue;
+        if (!int.TryParse(hText, out hValue) || !int.TryParse(sText, out sValue) || !int.TryParse(vText, out vValue))
+        {
+            return;
+        }
+        float h = hValue / 360f;
+        float s = sValue / 100f;
+        float v = vValue / 100f;
         Color color = Color.HSVToRGB(h, s, v);
         GameObject.Find("PickerHBar").GetComponent<DraggableHbarContainer>().CalculatePosition2(h);
         GameObject.Find("PickerBorder").GetComponent<DraggablePickerContainer>().CalculatePosition(s, v);

@@ -91,10 +91,13 @@ public class DraggableHbar : MonoBehaviour, IBeginDragHandler, IDragHandler, IEn
 
     public Color32 getColorByPos(Vector2 pos)
     {
-        // A vertical bar samples the middle column. Its y is shifted by half the height, because
-        // GetPixel counts from the bottom-left while local y counts from the centre.
+        // A vertical bar samples the middle column. Positions are shifted by half the size, because
+        // GetPixel counts from the bottom-left while local coordinates count from the centre.
         if(direction == Direction.Vertical) {
             pos.x = colorTargetObject.transform.GetComponent<RectTransform>().GetWidth() / 2;
+            pos.y += colorTargetObject.transform.GetComponent<RectTransform>().GetHeight() / 2;
+        } else {
+            pos.x += colorTargetObject.transform.GetComponent<RectTransform>().GetWidth() / 2;
             pos.y += colorTargetObject.transform.GetComponent<RectTransform>().GetHeight() / 2;
         }
 

@@ -160,11 +160,14 @@ public class DraggableHbarContainer : MonoBehaviour, IBeginDragHandler, IDragHan
 	/// It also writes currentH as a side effect.
 	/// </summary>
 	private Color getColorByPos(Vector2 pos) {
+		// Local coordinates are centred on the pivot. Shifting by half of originalSize turns them
+		// into texture pixels from the bottom-left corner; a vertical bar fixes x at the centre
+		// column.
 		if (direction == Direction.Vertical) {
-			// Local coordinates are centred on the pivot. Shifting by half of originalSize turns
-			// them into texture pixels from the bottom-left corner; x is fixed at the centre
-			// column.
 			pos.x = originalSize.x/2;
+			pos.y = pos.y+originalSize.y/2;
+		} else {
+			pos.x = pos.x+originalSize.x/2;
 			pos.y = pos.y+originalSize.y/2;
 		}
 		float h, s, v;

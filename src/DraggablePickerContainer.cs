@@ -101,11 +101,11 @@ public class DraggablePickerContainer : MonoBehaviour, IBeginDragHandler, IDragH
 		if (direction == Direction.Both) {
 			thumbObject.transform.position = parentObject.transform.TransformPoint (rePosition);
 		} else if (direction == Direction.Horizontal) {
-			Vector2 p = base.transform.position;
+			Vector3 p = thumbObject.transform.position;
 			p.x = parentObject.transform.TransformPoint (rePosition).x;
 			thumbObject.transform.position = p;
 		} else if (direction == Direction.Vertical) {
-			Vector2 p = base.transform.position;
+			Vector3 p = thumbObject.transform.position;
 			p.y = parentObject.transform.TransformPoint (rePosition).y;
 			thumbObject.transform.position = p;
 		}

@@ -614,14 +614,14 @@ using SVGImporter;
                     rewarededAction = "resetButton";
 
                     // If no ad is ready, a load is requested, but ShowRewardedAd is still called
-                    // in the same frame.
+                    // in the same frame; the back key is blocked only while an ad is shown.
                     if (!Advertising.IsRewardedAdReady())
                     {
                         Advertising.LoadRewardedAd();
                     }
 
+                    isShowingRewaredAd = Advertising.IsRewardedAdReady();
                     Advertising.ShowRewardedAd();
-                    isShowingRewaredAd = true;
                 }
             }
             else if (e.state == GameEvent.State.RetouchReadyAd)
@@ -647,8 +647,8 @@ using SVGImporter;
                         Advertising.LoadRewardedAd();
                     }
 
+                    isShowingRewaredAd = Advertising.IsRewardedAdReady();
                     Advertising.ShowRewardedAd();
-                    isShowingRewaredAd = true;
                 }
             }
             else if (e.state == GameEvent.State.Retouch)
@@ -910,8 +910,8 @@ using SVGImporter;
                         Advertising.LoadRewardedAd();
                     }
 
+                    isShowingRewaredAd = Advertising.IsRewardedAdReady();
                     Advertising.ShowRewardedAd();
-                    isShowingRewaredAd = true;
                     return;
                 }
 
@@ -989,8 +989,8 @@ using SVGImporter;
                     Advertising.LoadRewardedAd();
                 }
 
+                isShowingRewaredAd = Advertising.IsRewardedAdReady();
                 Advertising.ShowRewardedAd();
-                isShowingRewaredAd = true;
             }
             else if (e.action == UIEvent.Action.ClickPaletteAddWithDontRemind)
             {
@@ -1001,8 +1001,8 @@ using SVGImporter;
                     Advertising.LoadRewardedAd();
                 }
 
+                isShowingRewaredAd = Advertising.IsRewardedAdReady();
                 Advertising.ShowRewardedAd();
-                isShowingRewaredAd = true;
             }
         }
         /// <summary>
@@ -1689,6 +1689,7 @@ using SVGImporter;
             {
 
                 Texture2D res = TextureUtils.ResizeTexture(tex, TextureUtils.ImageFilterMode.Biliner, scale);
+                Destroy(tex);
 
                 return res;
             }
@@ -1712,6 +1713,7 @@ using SVGImporter;
             if (scale < 1.0f)
             {
                 Texture2D res = TextureUtils.ResizeTexture(tex, TextureUtils.ImageFilterMode.Biliner, scale);
+                Destroy(tex);
 
                 return res;
             }

@@ -9,8 +9,8 @@ public class RateAlert : MonoBehaviour
 {
     void Start()
     {
-        // The canvas is shown here; hiding depends on the panel scale reaching zero in Hide.
-        GetComponent<Canvas>().enabled = true;
+        // The canvas stays hidden until ShowWhenReady finds the rating condition met.
+        GetComponent<Canvas>().enabled = false;
 
         transform.Find("Panel").Find("Ok").GetComponent<UnityEngine.UI.Button>().onClick.AddListener(() =>
         {

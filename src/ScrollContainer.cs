@@ -250,7 +250,7 @@ public class ScrollContainer : MonoBehaviour
         Vector3 drawPosition = Vector3.zero;
 
         // The loop only finds the position of the new button, one index past the existing
-        // children. It uses 134 spacing and y 272/133, unlike InitPaletteButton's 158 and 336/163.
+        // children, with InitPaletteButton's 158 spacing and y 336/163.
         for (int i = 0; i < scrollContentTransform.childCount + 1; i++)
         {
             if (i > 0 && i % row == 0)
@@ -269,19 +269,18 @@ public class ScrollContainer : MonoBehaviour
                 col = col - (row * nthRow);
             }
 
-            drawPosition = new Vector3(10 + (134 * col), 272, 0);
+            drawPosition = new Vector3(20 + (158 * col), 336, 0);
             if (!isEven)
             {
-                drawPosition = new Vector3(10 + (134 * (col)), 133, 0);
+                drawPosition = new Vector3(20 + (158 * (col)), 163, 0);
             }
             if (maxX < drawPosition.x) { maxX = drawPosition.x; }
         }
 
         GameObject buttonPrefab = Instantiate(paletteButtonPrefab, scrollRect.content.transform, false);
         buttonPrefab.GetComponent<PaletteButton>().color = Color.white;
-        // childCount already includes this new instance here, so idx is one more than its sibling
-        // index.
-        buttonPrefab.GetComponent<PaletteButton>().idx = scrollContentTransform.childCount;
+        // childCount already includes this new instance here, so idx is its sibling index.
+        buttonPrefab.GetComponent<PaletteButton>().idx = scrollContentTransform.childCount - 1;
         buttonPrefab.GetComponent<PaletteButton>().type = PaletteButton.Type.CustomPaletteAdd;
         buttonPrefab.transform.Find("AddImage").GetComponent<UnityEngine.UI.ProceduralImage.ProceduralImage>().enabled = true;
         buttonPrefab.transform.Find("InnerCircle").GetComponent<UnityEngine.UI.ProceduralImage.ProceduralImage>().enabled = false;
@@ -294,7 +293,7 @@ public class ScrollContainer : MonoBehaviour
         RectTransform drawButtonTransform = (RectTransform)buttonPrefab.transform;
         drawButtonTransform.SetLeftTopPosition(drawPosition);
 
-        // Width is the right-most computed left edge plus 120.
-        scrollContentTransform.SetSize(new Vector2(maxX + 120.0f, scrollRect.content.rect.height));
+        // Width extends 158 past the right-most button's left edge, as in InitPaletteButton.
+        scrollContentTransform.SetSize(new Vector2(maxX + 158.0f, scrollRect.content.rect.height));
     }
 }

@@ -379,7 +379,7 @@ public class SelectViewController : MonoBehaviour, IEventReceiver<SelectViewEven
             }
         }
 
-        ((RectTransform) storyContent.transform).SetSize(new Vector2(games.Length * 1068, 0));
+        ((RectTransform) storyContent.transform).SetSize(new Vector2(storyContent.transform.childCount * 1068, 0));
     }
 
     void SetStory()
@@ -404,7 +404,7 @@ public class SelectViewController : MonoBehaviour, IEventReceiver<SelectViewEven
             GameObject.Find("completed").GetComponent<Image>().enabled = false;
         }
 
-        storySnap.MoveToIndex(AppContext.currentGameIdx);
+        storySnap.MoveToIndex(Mathf.Max(0, AppContext.currentGameIdx - 8));
     }
 
     void SetStoryText()

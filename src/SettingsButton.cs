@@ -289,6 +289,8 @@ public class SettingsButton : MonoBehaviour, IPointerClickHandler
     if(!isChecked) {
       GameObject.Find("SoundController").GetComponent<SoundController>().Stop();
     }else{
+      // The playlist starts here when the app was launched with sound off.
+      GameObject.Find("SoundController").GetComponent<SoundController>().InitPlay();
       GameObject.Find("SoundController").GetComponent<SoundController>().Refresh(true);
     }
   }
@@ -332,7 +334,7 @@ public class SettingsButton : MonoBehaviour, IPointerClickHandler
 
   /// <summary>
   /// The curtain blocks input until Play Games init reports back. It is hidden on both the success
-  /// and failure paths, but the "saved" toast is shown whatever status the cloud write returns.
+  /// and failure paths; the "saved" toast is shown only when the cloud write succeeds.
   /// </summary>
   private void SaveData()
   {
@@ -350,7 +352,7 @@ public class SettingsButton : MonoBehaviour, IPointerClickHandler
           if(success) {
             var settingJsonPath = Application.persistentDataPath + "/" + AppContext.gameDataPath;
             GameHelper.WriteCloudData(settingJsonPath, GameDataType.Serialize.ToJson(GameHelper.gameData), (status, metadata) => {
-                ToastHelper.ShowToast(Localized.GetString("saved"), false);
+                ToastHelper.ShowToast(Localized.GetString(status == SavedGameRequestStatus.Success ? "saved" : "please_try_again"), false);
               }
             );
           }else {
@@ -367,6 +369,7 @@ public class SettingsButton : MonoBehaviour, IPointerClickHandler
     // Sandbox reloads from the local file only, with no network check, then rebuilds thumbnails
     // the same way as a cloud load.
     if(AppContext.isSandbox == true) {
+      _loadingCount = 0;
       _alert = GameObject.Find("SyncCanvas").GetComponent<SyncAlert>();
       _alert.Show();
       GameHelper.LoadGameData();
@@ -393,8 +396,7 @@ public class SettingsButton : MonoBehaviour, IPointerClickHandler
         return;
       }
       // _loadingCount counts steps across both coroutines, Games.Length each, so progress goes
-      // from 0 to 1 over two passes. Example: 10 games gives steps of 1/20. The sandbox path does
-      // not reset it before starting.
+      // from 0 to 1 over two passes. Example: 10 games gives steps of 1/20.
       _loadingCount = 0;
       if(GameHelper.gameData.IsLoadCloudData == true) {
         ToastHelper.ShowToast(Localized.GetString("data_has_already_loaded_from_the_server"), false);
@@ -739,7 +741,9 @@ public class SettingsButton : MonoBehaviour, IPointerClickHandler
     // the scale is below 1.
     SVGImporterUtil.GetTextures2(fileSVG, meshFilter.mesh, out texMain, 4, 250, FilterMode.Bilinear);
     if(scale < 1) {
-      return texMain.ResizeTexture(TextureUtils.ImageFilterMode.Biliner, scale);
+      Texture2D resized = texMain.ResizeTexture(TextureUtils.ImageFilterMode.Biliner, scale);
+      Destroy(texMain);
+      return resized;
     }
     return texMain;
   }

@@ -22,7 +22,7 @@ public abstract class Singleton<T> : MonoBehaviour where T: Component
     }
 
     protected virtual void Awake() {
-        if (instance == null) {
+        if (instance == null || instance == this) {
             instance = this as T;
             DontDestroyOnLoad(gameObject);
         } else {

@@ -167,9 +167,8 @@ public class SnapScrollContainer : MonoBehaviour
         }
 
         int cnt = scrollRect.content.transform.childCount;
-        // Width is cell width times twice the count of full rows (integer division), e.g. 20
-        // colors give 20/9 = 2, so 4 cells.
-        scrollRect.content.transform.GetComponent<RectTransform>().SetSize(new Vector2(scrollRect.content.GetComponent<GridLayoutGroup>().cellSize.x * (colorLength / row) * 2, scrollRect.content.transform.GetComponent<RectTransform>().rect.height));
+        // Width is one cell per panel, e.g. 20 colors fill 2 panels, so 2 cells.
+        scrollRect.content.transform.GetComponent<RectTransform>().SetSize(new Vector2(scrollRect.content.GetComponent<GridLayoutGroup>().cellSize.x * cnt, scrollRect.content.transform.GetComponent<RectTransform>().rect.height));
     }
 
     /// <summary>
@@ -247,7 +246,7 @@ public class SnapScrollContainer : MonoBehaviour
         goRect.SetLeft(vec.x);
         goRect.SetSize(new Vector2(140, 140));
         
-        // Here width is one cell per panel, unlike the two-per-row formula used at build time.
+        // Width is one cell per panel, as at build time.
         scrollRect.content.SetSize(new Vector2(scrollRect.content.GetComponent<GridLayoutGroup>().cellSize.x * scrollRect.content.transform.childCount, scrollRect.content.transform.GetComponent<RectTransform>().rect.height));
     }
 }

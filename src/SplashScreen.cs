@@ -74,6 +74,7 @@ public class SplashScreen : MonoBehaviour
 
                 if (value >= _op.progress)
                 {
+                    nowAmount = value;
                     timer = 0f;
                 }
             }

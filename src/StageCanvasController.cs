@@ -180,7 +180,6 @@ public class StageCanvasController : MonoBehaviour
         }
         else
         {
-            // The prefab here has no StageImageButton index set, unlike the first-launch branch.
             var content = GameObject.Find("StageContent");
             var games = GameHelper.gameData.Games;
             var prefab = (GameObject)Resources.Load("StageRawImage");
@@ -189,10 +188,12 @@ public class StageCanvasController : MonoBehaviour
             if (global::AppContext.thumbnails != null)
             {
                 // 캐시된 이미지가 있는 경우
+                stageMode = GameHelper.gameData.LastMode;
                 for (var i = 0; i < global::AppContext.thumbnails.Length; i++)
                 {
                     var go = Instantiate(prefab, content.transform, false);
                     var rawImage = go.GetComponent<RawImage>();
+                    go.GetComponent<StageImageButton>().index = i;
                     rawImage.texture = global::AppContext.thumbnails[i];
                     if (i < 8)
                     {
@@ -248,6 +249,7 @@ public class StageCanvasController : MonoBehaviour
 
                     var go = Instantiate(prefab, content.transform, false);
                     var rawImage = go.GetComponent<RawImage>();
+                    go.GetComponent<StageImageButton>().index = i;
                     rawImage.texture = texture;
 
                     if (i < 8)
@@ -442,7 +444,8 @@ public class StageCanvasController : MonoBehaviour
     }
 
     /// <summary>
-    /// Writes asynchronously with BeginWrite; with a type other than jpg or png, bytes stays null.
+    /// Writes with BeginWrite and waits for the write before the file is closed; with a type other
+    /// than jpg or png, bytes stays null.
     /// </summary>
     void SaveImageAsync(Texture2D texture, string type, string path, AsyncCallback callback)
     {
@@ -460,7 +463,7 @@ public class StageCanvasController : MonoBehaviour
         {
             using (FileStream fs = File.Create(path + "." + type))
             {
-                fs.BeginWrite(bytes, 0, bytes.Length, callback, fs);
+                fs.EndWrite(fs.BeginWrite(bytes, 0, bytes.Length, callback, fs));
             }
         }
         catch (Exception e)

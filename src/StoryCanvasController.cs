@@ -62,8 +62,7 @@ public class StoryCanvasController : MonoBehaviour
     IEnumerator AddStory(System.Action callback)
     {
         GameObject content = GameObject.Find("StoryContent");
-        // Content width is later set to 1705 per entry in Games, counting games skipped for a
-        // blank story. For example, 10 games give a width of 17050.
+        // Content width is later set to 1705 per card; games skipped for a blank story get none.
         GameDataType.Game[] games = GameHelper.gameData.Games;
 
         GameObject prefab = (GameObject)Resources.Load("StoryText");
@@ -88,7 +87,7 @@ public class StoryCanvasController : MonoBehaviour
                 yield return null;
             }
         }
-        ((RectTransform)content.transform).SetSize(new Vector2(games.Length * 1705, 0));
+        ((RectTransform)content.transform).SetSize(new Vector2(content.transform.childCount * 1705, 0));
         callback();
     }
 
@@ -119,14 +118,14 @@ public class StoryCanvasController : MonoBehaviour
             }
         }
 
-        ((RectTransform)content.transform).SetSize(new Vector2(games.Length * 1705, 0));
+        ((RectTransform)content.transform).SetSize(new Vector2(content.transform.childCount * 1705, 0));
     }
 
     /// <summary>
-    /// Scrolls the snap view to the card at AppContext.currentGameIdx.
+    /// Scrolls the snap view to the card of AppContext.currentGameIdx (games from 8 on have cards).
     /// </summary>
     void SetStory()
     {
-        storySnap.MoveToIndex(AppContext.currentGameIdx);
+        storySnap.MoveToIndex(Mathf.Max(0, AppContext.currentGameIdx - 8));
     }
 }

@@ -219,7 +219,7 @@ public class SVGCanvas : MonoBehaviour, IEventReceiver<UIEvent>, IEventReceiver<
                     Vibration.Vibrate(AppContext.SHORT_VIBRATE);
                 }
                 ToastPlugin.ToastHelper.ShowToast(Localized.GetString("please_choose_a_color_from_pallet"), false);
-            }else if(mouseAction.Equals("canvas")){
+            }else if(AppContext.currentCustomColor != null && mouseAction.Equals("canvas")){
                 DrawCustomColor(downPosition);
             }
         }
@@ -540,6 +540,8 @@ public class SVGCanvas : MonoBehaviour, IEventReceiver<UIEvent>, IEventReceiver<
         SVGLayer[] layers = _renderer.vectorGraphics.layers;
         for (int i = 0, count = layers.Length; i < count; i++) {
             for (int j = 0 ; j < count; ++j) {
+                if (layers[i].shapes == null || layers[i].shapes.Length == 0 || layers[j].shapes == null || layers[j].shapes.Length == 0)
+                    continue;
                 // The two shapes[0] of layers i and j are compared. The ratios use j as the
                 // reference, and a zero-width or zero-height layer j makes them infinite or NaN,
                 // which fails every range test below.
@@ -972,15 +974,16 @@ public class SVGCanvas : MonoBehaviour, IEventReceiver<UIEvent>, IEventReceiver<
     }
 
     void BuildColoringRandLayer(SVGLayer[] layers, SVGLayer[] orgLayers, int i){
-        // Unlike BuildColoringLayer, this also counts the paint in paintedCount, which the _tick
-        // stop condition depends on.
-        if (i >= layers.Length || layers[i].shapes == null || layers[i].shapes.Length == 0){
+        // Unlike BuildColoringLayer, this paints the layer's first unpainted numbered shape and
+        // counts it in paintedCount, which the _tick stop condition depends on.
+        if (i < 0 || i >= layers.Length || layers[i].shapes == null || layers[i].shapes.Length == 0){
                 return;
         }
-        layers[i].shapes[0].fill.color = orgLayers[i].shapes[0].fill.color;
-        layers[i].shapes[0].fill.isPainted = true;
+        int j = Array.FindIndex(layers[i].shapes, shape => !shape.fill.isPainted && shape.fill.className.Length > 0);
+        layers[i].shapes[j].fill.color = orgLayers[i].shapes[j].fill.color;
+        layers[i].shapes[j].fill.isPainted = true;
         paintedCount++;
-        GameHelper.gameData.Games[AppContext.currentGameIdx].Asset.Coloring.CompletedShape[layers[i].shapes[0].fill.id] = "1";
+        GameHelper.gameData.Games[AppContext.currentGameIdx].Asset.Coloring.CompletedShape[layers[i].shapes[j].fill.id] = "1";
     }
 
     public void DrawRandColorLayers(){
@@ -1212,7 +1215,7 @@ public class SVGCanvas : MonoBehaviour, IEventReceiver<UIEvent>, IEventReceiver<
             for (int i = 0; i < length; i++) {
                 if (layers[i].shapes != null){
                     for (int j = 0, l = layers[i].shapes.Length ; j < l; ++j) {
-                        if (!layers[i].shapes[j].fill.isPainted) {
+                        if (!layers[i].shapes[j].fill.isPainted && layers[i].shapes[j].fill.className.Length > 0) {
                             n = i;
                             hitShape = true;
                             break;

@@ -32,18 +32,20 @@ namespace EasyMobile {
 
         static bool interstitialLoaded, rewardedLoaded;
         public static ShownAd Showing { get; private set; }
+        // Stand-in only: set by a test, the network has no rewarded ad to give, so a load readies none.
+        public static bool NoRewardedFill;
 
         static Advertising() {
             EngineHost.Resetting += () => {
                 InterstitialAdCompleted = null; RewardedAdCompleted = null; RewardedAdSkipped = null;
-                interstitialLoaded = rewardedLoaded = false;
+                interstitialLoaded = rewardedLoaded = NoRewardedFill = false;
                 Showing = ShownAd.None;
             };
         }
 
         public static bool IsRewardedAdReady() { return rewardedLoaded; }
         public static void LoadInterstitialAd() { interstitialLoaded = true; }
-        public static void LoadRewardedAd() { rewardedLoaded = true; }
+        public static void LoadRewardedAd() { rewardedLoaded = !NoRewardedFill; }
 
         public static void ShowInterstitialAd() {
             if (!interstitialLoaded || Showing != ShownAd.None) {

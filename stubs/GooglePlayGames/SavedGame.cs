@@ -12,6 +12,7 @@ namespace GooglePlayGames.BasicApi {
 namespace GooglePlayGames.BasicApi.SavedGame {
     public enum SavedGameRequestStatus {
         Success = 1,
+        InternalError = -2,
         AuthenticationError = -3,
         BadInputError = -4
     }
@@ -56,8 +57,14 @@ namespace GooglePlayGames.BasicApi.SavedGame {
         }
 
         public void CommitUpdate(ISavedGameMetadata metadata, SavedGameMetadataUpdate updateForMetadata, byte[] updatedBinaryData, Action<SavedGameRequestStatus, ISavedGameMetadata> callback) {
-            Directory.CreateDirectory(Path.GetDirectoryName(PathOf(metadata.Filename)));
-            File.WriteAllBytes(PathOf(metadata.Filename), updatedBinaryData);
+            // A save that cannot be written is reported by its status, as the service does.
+            try {
+                Directory.CreateDirectory(Path.GetDirectoryName(PathOf(metadata.Filename)));
+                File.WriteAllBytes(PathOf(metadata.Filename), updatedBinaryData);
+            } catch (IOException) {
+                callback(SavedGameRequestStatus.InternalError, metadata);
+                return;
+            }
             callback(SavedGameRequestStatus.Success, metadata);
         }
 

@@ -60,6 +60,8 @@ public class ColoringTests : GameTest
         Assert.Equal(new[] { "st0", "st1", "st2", "st3" }, palette.paletteButtons.Keys);
         Assert.Equal("E84C3D", ColorUtility.ToHtmlStringRGB(palette.paletteButtons["st0"].color));
         Assert.Equal("4", palette.paletteButtons["st3"].transform.Find("Text").GetComponent<Text>().text);
+        // Four colours fill one panel, and the content is one panel wide.
+        Assert.Equal(1080f, palette.scrollRect.content.rect.width);
         Assert.Equal("3", GameObject.Find("HintButton").GetComponentInChildren<Text>().text);
 
         foreach (var cls in palette.paletteButtons.Keys.ToArray()) {
@@ -164,6 +166,32 @@ public class ColoringTests : GameTest
         Assert.True(Shown("CompleteCanvas"));
         Assert.True(GameObject.Find("TopCanvas").transform.Find("ResetButton").gameObject.activeSelf);
         Assert.Equal(Svg.orgLayers.Select(l => l.shapes[0].fill.color), Svg.layers.Select(l => l.shapes[0].fill.color));
+        AssertNoErrors();
+    }
+
+    // A picture made here: a region without a number first, then a layer of two st0 regions, then st1.
+    [Fact]
+    public void AutoFillPaintsEveryNumberedRegionOnceAndStops()
+    {
+        Launch();
+        OpenStage();
+        var svg = SVGAsset.Load("test", "<svg viewBox=\"0 0 512 512\">"
+            + "<style type=\"text/css\">.st0{fill:#E84C3D;} .st1{fill:#3498DB;}</style>"
+            + "<rect id=\"c0\" x=\"0\" y=\"0\" width=\"50\" height=\"50\"/>"
+            + "<rect id=\"a1\" class=\"st0\" x=\"100\" y=\"0\" width=\"50\" height=\"50\"/>"
+            + "<rect id=\"a2\" class=\"st0\" x=\"200\" y=\"0\" width=\"50\" height=\"50\"/>"
+            + "<rect id=\"b1\" class=\"st1\" x=\"300\" y=\"0\" width=\"50\" height=\"50\"/></svg>");
+        foreach (var layers in new[] { svg.layers, svg.orgLayers }) layers[1].shapes = new[] { layers[1].shapes[0], layers[2].shapes[0] };
+        svg.layers = svg.layers.Where((l, i) => i != 2).ToArray();
+        svg.orgLayers = svg.orgLayers.Where((l, i) => i != 2).ToArray();
+        canvas.GetComponent<SVGRenderer>().vectorGraphics = svg;
+        canvas.InitLayers();
+
+        canvas.DrawColoringRandLayers();
+        RunUntil(() => Saved.IsCompleted, 3);
+        Assert.Equal(new[] { "a1", "a2", "b1" }, Saved.CompletedShape.Keys.OrderBy(k => k));
+        Assert.All(new[] { "a1", "a2", "b1" }, id => Assert.Equal(Original(id), Fill(id).color));
+        Assert.False(Fill("c0").isPainted);
         AssertNoErrors();
     }
 

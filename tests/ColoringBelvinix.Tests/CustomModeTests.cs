@@ -149,6 +149,10 @@ public class CustomModeTests : GameTest
         Assert.Equal("200", Field("HField"));
         var thumb = GameObject.Find("PickerBorder").GetComponent<DraggablePickerContainer>().thumbObject.transform;
         Assert.Equal(GameObject.Find("PickerBorder").transform.TransformPoint(new Vector2(630 * Mathf.Round(s0 * 100) / 100 - 315, 630 * 0.8f - 315)), thumb.position);
+        // A lone minus sign is no number yet: the colour stays.
+        var before = Hex(selected.color);
+        Type("SField", "-");
+        Assert.Equal(before, Hex(selected.color));
 
         Scenes.Tap("ColorPickerCancel");
         EngineHost.Run(0.2f);

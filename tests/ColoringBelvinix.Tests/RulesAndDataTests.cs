@@ -119,6 +119,7 @@ public class RulesAndDataTests : GameTest
         var panel = GameObject.Find("RateCanvas").transform.Find("Panel");
         EngineHost.Run(0.5f);
         Assert.Equal(Vector3.zero, panel.localScale);   // not on launch, only after a game
+        Assert.False(Shown("RateCanvas"));
         EnterGame();
         LeaveGame();
         Assert.Equal(Vector3.one, panel.localScale);

@@ -140,10 +140,11 @@ public class SettingsMusicCloudTests : GameTest
             d.Settings.Bgm["bgm2"] = false;
             d.Settings.Vibrator = true;
             d.Settings.PressAndHold = false;
+            d.Settings.Sound = false;
         });
         Launch();
         OpenSettings();
-        Assert.Equal(new[] { true, true, false, true, true, false },
+        Assert.Equal(new[] { false, true, false, true, true, false },
             new[] { "sound", "bgm1", "bgm2", "bgm3", "toggle_vibration", "toggle_press_hold" }.Select(n => Get<Toggle>(n).isOn));
 
         Scenes.Tap("toggle_vibration");
@@ -152,12 +153,13 @@ public class SettingsMusicCloudTests : GameTest
         Assert.Equal((false, true, true, "bgm2"), (Saved.Settings.Vibrator, Saved.Settings.PressAndHold, Saved.Settings.Bgm["bgm2"], Saved.Settings.SelectedBgm));
         Assert.True(GameHelper.IsPressAndHold());
 
+        // Sound turned on after a launch without it plays the tracks in turn.
+        Scenes.Tap("sound");
+        Assert.True(Saved.Settings.Sound);
+        Assert.Equal(new[] { "bgm1", "bgm2" }, Tracks(2));
         Scenes.Tap("sound");
         Assert.False(Saved.Settings.Sound);
         Assert.False(Music.isPlaying);
-        Scenes.Tap("sound");
-        Assert.True(Saved.Settings.Sound);
-        Assert.Equal("bgm1", Music.isPlaying ? Music.clip.name : null);
 
         Scenes.Tap("txt_epilogue");
         Assert.True(Get<Canvas>("EpilogueCanvas").enabled);
@@ -343,6 +345,13 @@ public class SettingsMusicCloudTests : GameTest
         Assert.Equal("There is no saved data.", ToastHelper.LastText);
         Assert.False(GameHelper.gameData.IsLoadCloudData);
         Assert.False(Get<Canvas>("SyncCanvas").enabled);
+        // A save that cannot be written is not reported as saved.
+        File.WriteAllText(Path.Combine(dataPath, "SavedGames"), "");
+        using (new Network(true)) {
+            Scenes.Tap("txt_data_save");
+            RunUntilAnswered(() => ToastHelper.Texts.Count == 4);
+        }
+        Assert.Equal("Please try again.", ToastHelper.LastText);
         AssertNoErrors();
     }
 }

@@ -177,7 +177,15 @@ public class StageListTests : GameTest
         EnterGame();
         Scenes.Tap("ResetButton");
         Assert.Equal(ShownAd.Rewarded, Advertising.Showing);
+        Advertising.NoRewardedFill = true;
         Advertising.SkipShownAd();
+        BackKey();
+        RunUntil(() => Scene == "SelectView");
+
+        // With no rewarded ad to be had, the reset shows none and the back key still works.
+        EnterGame();
+        Scenes.Tap("ResetButton");
+        Assert.Equal(ShownAd.None, Advertising.Showing);
         BackKey();
         RunUntil(() => Scene == "SelectView");
         AssertNoErrors();
