@@ -24,20 +24,20 @@ public class AdHelper : Singleton<AdHelper> {
     private bool isReady = true;
 
     bool isPaused;
-    bool isShowingInterstital;
+    bool isShowingInterstitial;
 
     public bool IsInterstitialAdReadyShow() { return isReady; }
 
-    public bool IsShowingInterstitialAd() { return isShowingInterstital; }
+    public bool IsShowingInterstitialAd() { return isShowingInterstitial; }
 
     public void ShowInterstitialAd() {
         Advertising.ShowInterstitialAd();
-        isShowingInterstital = true;
+        isShowingInterstitial = true;
     }
 
     public void StartTimer() { 
         isReady = false;
-        isShowingInterstital = false;
+        isShowingInterstitial = false;
 
         timeRemaining = TARGET_DURATION_SEC;
 
@@ -91,7 +91,7 @@ public class AdHelper : Singleton<AdHelper> {
     void OnApplicationPause(bool paused) {
         if (paused) {
             // The flag keeps repeated pause events from subtracting the played time twice.
-            if (isPaused == false) {
+            if (!isPaused) {
                 PauseTimer();
                 isPaused = true;
             }
@@ -102,10 +102,8 @@ public class AdHelper : Singleton<AdHelper> {
         if (isGameFocus) {
             // Refresh only after a recorded pause, so focus changes alone never subtract time.
             if (isPaused) {
-                if (isPaused) {
-                    RefreshTimer();
-                    isPaused = false;
-                }
+                RefreshTimer();
+                isPaused = false;
             }
         }
     }

@@ -7,21 +7,21 @@ public class CompleteCanvas : MonoBehaviour
     // Start is called before the first frame update
     void Start()
     {
-      Text comment = GameObject.Find("StageText").GetComponent<Text>();
+      Text stageText = GameObject.Find("StageText").GetComponent<Text>();
 
       // The Roman numeral is currentGameIdx minus 7, so index 8 shows "I". An index of 0 or below
       // hides the text entirely.
       if (AppContext.currentGameIdx > 0) { //튜토리얼 상태에서는 Stage text가 업데이트가 안됨
-        comment.enabled = true;
-        comment.text = NumberUtils.ToRomanNumber(AppContext.currentGameIdx - 7); 
+        stageText.enabled = true;
+        stageText.text = NumberUtils.ToRomanNumber(AppContext.currentGameIdx - 7); 
       } else {
-        comment.enabled = false;
+        stageText.enabled = false;
       }
     }
 
     public bool IsShow()
     {
-      return GetComponent<Canvas>().enabled == true;
+      return GetComponent<Canvas>().enabled;
     }
 
     private void FadeInAll()
@@ -33,9 +33,9 @@ public class CompleteCanvas : MonoBehaviour
           img.DOFade(1.0f, 0.75f).SetEase(Ease.InOutSine);
         }
 
-        Text comment = GameObject.Find("StageText").GetComponent<Text>();
-        if (comment.enabled == true) {
-          comment.DOFade(1.0f, 0.75f).SetEase(Ease.InOutSine);
+        Text stageText = GameObject.Find("StageText").GetComponent<Text>();
+        if (stageText.enabled) {
+          stageText.DOFade(1.0f, 0.75f).SetEase(Ease.InOutSine);
         }
     }
 
@@ -48,9 +48,9 @@ public class CompleteCanvas : MonoBehaviour
           img.DOFade(0.0f, 0.75f).SetEase(Ease.InOutSine);
         }
 
-        Text comment = GameObject.Find("StageText").GetComponent<Text>();
-        if (comment.enabled == true) {
-          comment.DOFade(0.0f, 0.75f).SetEase(Ease.InOutSine);
+        Text stageText = GameObject.Find("StageText").GetComponent<Text>();
+        if (stageText.enabled) {
+          stageText.DOFade(0.0f, 0.75f).SetEase(Ease.InOutSine);
         }
     }
 
@@ -66,12 +66,12 @@ public class CompleteCanvas : MonoBehaviour
         if (animation) {
           FadeInAll();
         } else {
-          Text comment = GameObject.Find("StageText").GetComponent<Text>();
+          Text stageText = GameObject.Find("StageText").GetComponent<Text>();
           if (AppContext.currentGameIdx > 0) { //튜토리얼 상태에서는 Stage text가 업데이트가 안됨
-            comment.enabled = true;
-            comment.text = NumberUtils.ToRomanNumber(AppContext.currentGameIdx - 7); 
+            stageText.enabled = true;
+            stageText.text = NumberUtils.ToRomanNumber(AppContext.currentGameIdx - 7); 
           } else {
-            comment.enabled = false;
+            stageText.enabled = false;
           }
 
             Image[] images = GetComponentsInChildren<Image>();
@@ -81,8 +81,8 @@ public class CompleteCanvas : MonoBehaviour
               img.color = Color.white;
             }
 
-            if(comment.enabled == true) {
-              comment.color = Color.white;
+            if(stageText.enabled) {
+              stageText.color = Color.white;
             }
         }
     }

@@ -31,7 +31,7 @@ using SVGImporter;
         const float delayDuration = 1.5f;
 
         string savedImgPath;
-        string rewarededAction;
+        string rewardedAction;
 
         Sequence titleTweenDown;
         Sequence titleTweenUp;
@@ -49,7 +49,7 @@ using SVGImporter;
         ClearCanvas clearCanvas;
         ColorPickerController colorPickerController;
 
-        bool isShowingRewaredAd = false;
+        bool isShowingRewardedAd = false;
 
         private void Awake()
         {
@@ -184,8 +184,7 @@ using SVGImporter;
                 {
                     if ((GameHelper.gameData.IsShowCustomPaletteTutorial == null) || (GameHelper.gameData.IsShowCustomPaletteTutorial == false))
                     {
-                        Tutorial _tutorial = GameObject.Find("CustomModeTutorial").GetComponent<Tutorial>();
-                        _tutorial.Show();
+                        GameObject.Find("CustomModeTutorial").GetComponent<Tutorial>().Show();
                     }
                 }
 
@@ -230,8 +229,8 @@ using SVGImporter;
                 GameObject.Find("txt_epilogue").GetComponent<Button>().enabled = true;
             }
 
-            Ease easeType_1 = Ease.OutExpo;
-            Ease easeType_2 = Ease.InExpo;
+            Ease slideDownEase = Ease.OutExpo;
+            Ease slideUpEase = Ease.InExpo;
 
             // The title slides from 2100 (off screen, the value set for completed games) down to
             // 1220 over appearDuration. It stays paused until Goto is called on EndHowToPlay or
@@ -240,7 +239,7 @@ using SVGImporter;
                              .SetAutoKill(false)
                              .Pause()
                              .Append(modeImg.GetComponent<RectTransform>().DOAnchorPosY(1220f, appearDuration)
-                             .SetEase(easeType_1));
+                             .SetEase(slideDownEase));
 
             // When the title finishes sliding down, the up tween is reset to its start. Each later
             // Play then slides the title up again after delayDuration.
@@ -256,7 +255,7 @@ using SVGImporter;
                                   .SetAutoKill(false)
                                   .Pause()
                                    .Append(modeImg.GetComponent<RectTransform>().DOAnchorPosY(2100f, appearDuration)
-                                   .SetDelay(delayDuration).SetEase(easeType_2));
+                                   .SetDelay(delayDuration).SetEase(slideUpEase));
 
             // isInit only becomes true after the first up-slide finishes. Until then
             // OnApplicationPause does nothing, so a pause during loading saves no thumbnail.
@@ -275,7 +274,7 @@ using SVGImporter;
                 // open.
                 if (AppContext.isLaunched &&
                     !AppContext.isShowSettings &&
-                    !isShowingRewaredAd &&
+                    !isShowingRewardedAd &&
                     Input.GetKeyUp(KeyCode.Escape))
                 {
                     if (colorPickerController.IsShow())
@@ -326,11 +325,11 @@ using SVGImporter;
                 }
             }
 
-            GameObject ad = GameObject.Find("Curtain");
+            GameObject curtain = GameObject.Find("Curtain");
 
-            if (ad != null)
+            if (curtain != null)
             {
-                ad.GetComponent<Canvas>().enabled = true;
+                curtain.GetComponent<Canvas>().enabled = true;
             }
 
             // The 0.1 s delay lets the Curtain canvas render before the synchronous thumbnail
@@ -479,14 +478,14 @@ using SVGImporter;
             }
         }
         /// <summary>
-        /// Gives the reward for whichever button last set rewarededAction. Reset and retouch are
+        /// Gives the reward for whichever button last set rewardedAction. Reset and retouch are
         /// raised through the EventBus after 0.1 s rather than inline, so they run outside the ad
         /// callback. The next ad is loaded afterwards, and the back key is unlocked again.
         /// </summary>
         private void OnRewardedAdCompleted(RewardedAdNetwork network, AdPlacement placement)
         {
-            // This throws if an ad completes before any button has set rewarededAction.
-            if (rewarededAction.Equals("hintButton"))
+            // This throws if an ad completes before any button has set rewardedAction.
+            if (rewardedAction.Equals("hintButton"))
             {
                 HintButton _hintBtn = GameObject.Find("HintButton").GetComponent<HintButton>();
                 _hintBtn.life += 1;
@@ -496,7 +495,7 @@ using SVGImporter;
 
                 GameHelper.WriteJsonData(Application.persistentDataPath + "/" + AppContext.gameDataPath, GameDataType.Serialize.ToJson(GameHelper.gameData));
             }
-            else if (rewarededAction.Equals("paletteButton"))
+            else if (rewardedAction.Equals("paletteButton"))
             {
                 GameObject.Find("CustomScrollView").GetComponent<SnapScrollContainer>().AddPaletteButton();
                 // TotalLength is raised and saved together with the added button, so the palette
@@ -505,7 +504,7 @@ using SVGImporter;
 
                 GameHelper.WriteJsonData(Application.persistentDataPath + "/" + AppContext.gameDataPath, GameDataType.Serialize.ToJson(GameHelper.gameData));
             }
-            else if (rewarededAction.Equals("resetButton"))
+            else if (rewardedAction.Equals("resetButton"))
             {
                 Timer.Register(0.1f, () =>
                 {
@@ -515,7 +514,7 @@ using SVGImporter;
                     });
                 });
             }
-            else if (rewarededAction.Equals("retouchButton"))
+            else if (rewardedAction.Equals("retouchButton"))
             {
                 Timer.Register(0.1f, () =>
                 {
@@ -528,7 +527,7 @@ using SVGImporter;
 
             Advertising.LoadRewardedAd();
 
-            isShowingRewaredAd = false;
+            isShowingRewardedAd = false;
         }
 
         /// <summary>
@@ -538,7 +537,7 @@ using SVGImporter;
         {
             Advertising.LoadRewardedAd();
 
-            isShowingRewaredAd = false;
+            isShowingRewardedAd = false;
         }
         public void OnEvent(SettingsEvent e)
         {
@@ -611,7 +610,7 @@ using SVGImporter;
 
                 }
                 else { 
-                    rewarededAction = "resetButton";
+                    rewardedAction = "resetButton";
 
                     // If no ad is ready, a load is requested, but ShowRewardedAd is still called
                     // in the same frame; the back key is blocked only while an ad is shown.
@@ -620,7 +619,7 @@ using SVGImporter;
                         Advertising.LoadRewardedAd();
                     }
 
-                    isShowingRewaredAd = Advertising.IsRewardedAdReady();
+                    isShowingRewardedAd = Advertising.IsRewardedAdReady();
                     Advertising.ShowRewardedAd();
                 }
             }
@@ -640,14 +639,14 @@ using SVGImporter;
                 else
                 {
 
-                    rewarededAction = "retouchButton";
+                    rewardedAction = "retouchButton";
 
                     if (!Advertising.IsRewardedAdReady())
                     {
                         Advertising.LoadRewardedAd();
                     }
 
-                    isShowingRewaredAd = Advertising.IsRewardedAdReady();
+                    isShowingRewardedAd = Advertising.IsRewardedAdReady();
                     Advertising.ShowRewardedAd();
                 }
             }
@@ -899,7 +898,7 @@ using SVGImporter;
 
                 // This is set before the life check. When life is 0 the ad reward adds one hint
                 // rather than using one.
-                rewarededAction = "hintButton";
+                rewardedAction = "hintButton";
 
                 HintButton _hintBtn = GameObject.Find("HintButton").GetComponent<HintButton>();
 
@@ -910,21 +909,21 @@ using SVGImporter;
                         Advertising.LoadRewardedAd();
                     }
 
-                    isShowingRewaredAd = Advertising.IsRewardedAdReady();
+                    isShowingRewardedAd = Advertising.IsRewardedAdReady();
                     Advertising.ShowRewardedAd();
                     return;
                 }
 
                 _hintBtn.life -= 1;
 
-                RectTransform _zoomIn = (RectTransform)_svgCanvas.transform;
+                RectTransform svgCanvasRect = (RectTransform)_svgCanvas.transform;
                 float zoomDuration = 0.0f;
 
                 // The renderer is turned off during the two zoom steps so the intermediate scales
                 // are not drawn.
                 _svgCanvas.GetComponent<SVGRenderer>().enabled = false;
 
-                _zoomIn.DOScale(2.0f, zoomDuration);
+                svgCanvasRect.DOScale(2.0f, zoomDuration);
                 
                 Timer.Register(0.1f, () =>
                 {
@@ -933,7 +932,7 @@ using SVGImporter;
                     // and the canvas is zoomed to scaleThreshold * 20 times the current scale.
                     Vector2 worldPoint = _svgCanvas.transform.localToWorldMatrix.MultiplyPoint(_randBounds.center);
                     Vector2 screenPoint = Camera.main.WorldToScreenPoint(worldPoint);
-                    Vector2 localPoint = _svgCanvas.transform.parent.transform.worldToLocalMatrix.MultiplyPoint(worldPoint);
+                    Vector2 localPoint = _svgCanvas.transform.parent.worldToLocalMatrix.MultiplyPoint(worldPoint);
                     float scale = 2.0f;
 
 
@@ -951,7 +950,7 @@ using SVGImporter;
                         _svgCanvas.GetComponent<SVGRenderer>().enabled = true;
                         worldPoint = _svgCanvas.transform.localToWorldMatrix.MultiplyPoint(_randBounds.center);
                         screenPoint = Camera.main.WorldToScreenPoint(worldPoint);
-                        localPoint = _svgCanvas.transform.parent.transform.worldToLocalMatrix.MultiplyPoint(worldPoint);
+                        localPoint = _svgCanvas.transform.parent.worldToLocalMatrix.MultiplyPoint(worldPoint);
                         scale = AppContext.scaleThreshold * 20.0f;
 
                         nextScaleW = _svgCanvas.transform.localScale.x * scale;
@@ -982,26 +981,26 @@ using SVGImporter;
             }
             else if (e.action == UIEvent.Action.ClickPaletteAdd)
             {
-                rewarededAction = "paletteButton";
+                rewardedAction = "paletteButton";
 
                 if (!Advertising.IsRewardedAdReady())
                 {
                     Advertising.LoadRewardedAd();
                 }
 
-                isShowingRewaredAd = Advertising.IsRewardedAdReady();
+                isShowingRewardedAd = Advertising.IsRewardedAdReady();
                 Advertising.ShowRewardedAd();
             }
             else if (e.action == UIEvent.Action.ClickPaletteAddWithDontRemind)
             {
-                rewarededAction = "paletteButton";
+                rewardedAction = "paletteButton";
 
                 if (!Advertising.IsRewardedAdReady())
                 {
                     Advertising.LoadRewardedAd();
                 }
 
-                isShowingRewaredAd = Advertising.IsRewardedAdReady();
+                isShowingRewardedAd = Advertising.IsRewardedAdReady();
                 Advertising.ShowRewardedAd();
             }
         }
@@ -1014,21 +1013,21 @@ using SVGImporter;
         {
             yield return null;
 
-            GameObject obj = null;
+            GameObject svgCanvasObj = null;
 
             if (AppContext.gameMode == GameModeEvent.Mode.Normal)
             {
-                obj = coloringSvgCanvas.gameObject;
+                svgCanvasObj = coloringSvgCanvas.gameObject;
             }
             else
             {
-                obj = customSvgCanvas.gameObject;
+                svgCanvasObj = customSvgCanvas.gameObject;
             }
 
             
             // Scale is ThumbnailSize.Width / SVG_SIZE. For example 512 / 1024 gives 0.5. Only
             // values below 1 are resized in GetCanvasImage.
-            Texture2D tex = GetCanvasImage(obj, (float)GameHelper.gameData.ThumbnailSize.Width / AppContext.SVG_SIZE);
+            Texture2D tex = GetCanvasImage(svgCanvasObj, (float)GameHelper.gameData.ThumbnailSize.Width / AppContext.SVG_SIZE);
 
             for (int j = 0; j < tex.height; ++j)
             {
@@ -1036,44 +1035,42 @@ using SVGImporter;
                 {
                     if (tex.GetPixel(i, j).a < 0.0001)
                     {
-                        Color fullWhite = Color.white;
-
-                        tex.SetPixel(i, j, fullWhite);
+                        tex.SetPixel(i, j, Color.white);
                     }
                 }
             }
 
             tex.Apply();
 
-            string albumPath = "";
+            string savePath = "";
             string fileName = "";
 
             if (AppContext.gameMode == GameModeEvent.Mode.Normal)
             {
                 fileName = "ColoringBelvinix_Normal_" + AppContext.currentGameIdx + ".png";
-                albumPath = Application.persistentDataPath + "/" + fileName;
+                savePath = Application.persistentDataPath + "/" + fileName;
             }
             else
             {
                 fileName = "ColoringBelvinix_Custom_" + AppContext.currentGameIdx + ".png";
-                albumPath = Application.persistentDataPath + "/" + fileName;
+                savePath = Application.persistentDataPath + "/" + fileName;
             }
 
-            savedImgPath = albumPath;
+            savedImgPath = savePath;
             ToastPlugin.ToastHelper.ShowToast(Localized.GetString("screenshot_save_to_album") + "\n(DCIM/Coloring Belvinix)", true);
 
             NativeGallery.SaveImageToGallery(tex, "DCIM/Coloring Belvinix", fileName);
 
-            GameObject ad = GameObject.Find("Curtain");
+            GameObject curtain = GameObject.Find("Curtain");
 
-            ad.GetComponent<Canvas>().enabled = false;
+            curtain.GetComponent<Canvas>().enabled = false;
         }
         IEnumerator ShowLoading()
         {
             yield return null;
 
-            GameObject ad = GameObject.Find("Curtain");
-            ad.GetComponent<Canvas>().enabled = true;
+            GameObject curtain = GameObject.Find("Curtain");
+            curtain.GetComponent<Canvas>().enabled = true;
         }
         /// <summary>
         /// Saving to the gallery needs the Android write-storage permission. If the user has denied
@@ -1151,22 +1148,22 @@ using SVGImporter;
             Texture2D tex;
 
             {
-                GameObject obj;
+                GameObject svgCanvasObj;
 
                 if (AppContext.gameMode == GameModeEvent.Mode.Normal)
                 {
-                    obj = coloringSvgCanvas.gameObject;
+                    svgCanvasObj = coloringSvgCanvas.gameObject;
                 }
                 else
                 {
-                    obj = customSvgCanvas.gameObject;
+                    svgCanvasObj = customSvgCanvas.gameObject;
                 }
 
                 // A frame is yielded before the blocking render, so the loading overlay is already
                 // on screen.
                 yield return null;
 
-                tex = GetCanvasImage(obj, (float)GameHelper.gameData.ThumbnailSize.Width / AppContext.SVG_SIZE);
+                tex = GetCanvasImage(svgCanvasObj, (float)GameHelper.gameData.ThumbnailSize.Width / AppContext.SVG_SIZE);
             }
 
             for (int j = 0; j < tex.height; ++j)
@@ -1175,9 +1172,7 @@ using SVGImporter;
                 {
                     if (tex.GetPixel(i, j).a < 0.0001)
                     {
-                        Color fullWhite = Color.white;
-
-                        tex.SetPixel(i, j, fullWhite);
+                        tex.SetPixel(i, j, Color.white);
                     }
                 }
             }
@@ -1209,9 +1204,9 @@ using SVGImporter;
 
             InstagramKitManager.Share(new StoryContent(savedImgPath, false), OnShareComplete);
 
-            GameObject ad = GameObject.Find("Curtain");
+            GameObject curtain = GameObject.Find("Curtain");
 
-            ad.GetComponent<Canvas>().enabled = false;
+            curtain.GetComponent<Canvas>().enabled = false;
         }
         void OnShareComplete(bool success, string error)
         {
@@ -1239,20 +1234,20 @@ using SVGImporter;
             Texture2D tex;
 
             {
-                GameObject obj;
+                GameObject svgCanvasObj;
 
                 if (AppContext.gameMode == GameModeEvent.Mode.Normal)
                 {
-                    obj = coloringSvgCanvas.gameObject;
+                    svgCanvasObj = coloringSvgCanvas.gameObject;
                 }
                 else
                 {
-                    obj = customSvgCanvas.gameObject;
+                    svgCanvasObj = customSvgCanvas.gameObject;
                 }
 
                 yield return null;
 
-                tex = GetCanvasImage(obj, (float)GameHelper.gameData.ThumbnailSize.Width / AppContext.SVG_SIZE);
+                tex = GetCanvasImage(svgCanvasObj, (float)GameHelper.gameData.ThumbnailSize.Width / AppContext.SVG_SIZE);
             }
 
             for (int j = 0; j < tex.height; ++j)
@@ -1261,9 +1256,7 @@ using SVGImporter;
                 {
                     if (tex.GetPixel(i, j).a < 0.0001)
                     {
-                        Color fullWhite = Color.white;
-
-                        tex.SetPixel(i, j, fullWhite);
+                        tex.SetPixel(i, j, Color.white);
                     }
                 }
             }
@@ -1295,9 +1288,9 @@ using SVGImporter;
 
             EasyMobile.Sharing.ShareImage(savedImgPath, "컬러링 루나", "");
 
-            GameObject ad = GameObject.Find("Curtain");
+            GameObject curtain = GameObject.Find("Curtain");
 
-            ad.GetComponent<Canvas>().enabled = false;
+            curtain.GetComponent<Canvas>().enabled = false;
         }
         void ShareSVG()
         {
@@ -1366,9 +1359,9 @@ using SVGImporter;
                 coloringScrollCanvas.enabled = true;
                 GameObject.Find("NavigationCanvas").GetComponent<Canvas>().enabled = true;
 
-                GameObject _cSvgCanvasObj = coloringSvgCanvas.gameObject;
+                GameObject coloringSvgObj = coloringSvgCanvas.gameObject;
                 GameObject _colorScrollView = GameObject.Find("ColoringScrollView");
-                SVGRenderer _svgRenderer = _cSvgCanvasObj.GetComponent<SVGRenderer>();
+                SVGRenderer _svgRenderer = coloringSvgObj.GetComponent<SVGRenderer>();
 
                 _svgRenderer.vectorGraphics = vectorSvg;
 
@@ -1379,7 +1372,7 @@ using SVGImporter;
                 {
                     float svgScale = AppContext.beginScale + AppContext.currentGameIdx * AppContext.scaleFactor;
 
-                    _svgRenderer.transform.localScale = new Vector3(Mathf.Min(AppContext.DefaultCanvasScale, svgScale), Mathf.Min(AppContext.DefaultCanvasScale, svgScale), 1); ;
+                    _svgRenderer.transform.localScale = new Vector3(Mathf.Min(AppContext.DefaultCanvasScale, svgScale), Mathf.Min(AppContext.DefaultCanvasScale, svgScale), 1);
                 }
 
                 _svgRenderer.UpdateRenderer();
@@ -1389,11 +1382,11 @@ using SVGImporter;
                 coloringSvgCanvas.active = true;
                 // defaultScale is recorded after the index scaling, so it matches the scale
                 // actually used.
-                _cSvgCanvasObj.GetComponent<SVGCanvas>().defaultScale = _svgRenderer.transform.localScale.x;
+                coloringSvgObj.GetComponent<SVGCanvas>().defaultScale = _svgRenderer.transform.localScale.x;
 
-                _cSvgCanvasObj.GetComponent<SVGCanvas>().InitLayers();
+                coloringSvgObj.GetComponent<SVGCanvas>().InitLayers();
 
-                _cSvgCanvasObj.GetComponent<SVGCanvas>().InitPalettesStatus();
+                coloringSvgObj.GetComponent<SVGCanvas>().InitPalettesStatus();
 
             }
             else
@@ -1417,7 +1410,7 @@ using SVGImporter;
                 {
                     float svgScale = AppContext.beginScale + AppContext.currentGameIdx * AppContext.scaleFactor;
 
-                    _svgRenderer.transform.localScale = new Vector3(Mathf.Min(AppContext.DefaultCanvasScale, svgScale), Mathf.Min(AppContext.DefaultCanvasScale, svgScale), 1); ;
+                    _svgRenderer.transform.localScale = new Vector3(Mathf.Min(AppContext.DefaultCanvasScale, svgScale), Mathf.Min(AppContext.DefaultCanvasScale, svgScale), 1);
                 }
 
                 _svgRenderer.UpdateRenderer();
@@ -1425,13 +1418,13 @@ using SVGImporter;
                 _colorScrollView.GetComponent<SnapScrollContainer>().InitPaletteButton();
 
                 coloringSvgCanvas.active = false;
-                coloringSvgCanvas.GetComponent<SVGCanvas>().defaultScale = _svgRenderer.transform.localScale.x;
+                coloringSvgCanvas.defaultScale = _svgRenderer.transform.localScale.x;
 
                 // A completed Normal picture is drawn from its original layers and left inactive,
                 // so it cannot be painted until it is reset.
-                coloringSvgCanvas.GetComponent<SVGCanvas>().DrawOrgLayers();
+                coloringSvgCanvas.DrawOrgLayers();
 
-                coloringSvgCanvas.GetComponent<SVGCanvas>().InitPalettesStatus();
+                coloringSvgCanvas.InitPalettesStatus();
 
                 GameObject.Find("ColoringCanvas").GetComponent<Canvas>().enabled = false;
                 GameObject.Find("ColoringScrollCanvas").GetComponent<Canvas>().enabled = false;
@@ -1480,7 +1473,7 @@ using SVGImporter;
                 {
                     float svgScale = AppContext.beginScale + AppContext.currentGameIdx * AppContext.scaleFactor;
 
-                    _svgRenderer.transform.localScale = new Vector3(Mathf.Min(AppContext.DefaultCanvasScale, svgScale), Mathf.Min(AppContext.DefaultCanvasScale, svgScale), 1); ;
+                    _svgRenderer.transform.localScale = new Vector3(Mathf.Min(AppContext.DefaultCanvasScale, svgScale), Mathf.Min(AppContext.DefaultCanvasScale, svgScale), 1);
                 }
 
                 _svgRenderer.UpdateRenderer();
@@ -1514,7 +1507,7 @@ using SVGImporter;
                 {
                     float svgScale = AppContext.beginScale + AppContext.currentGameIdx * AppContext.scaleFactor;
 
-                    _svgRenderer.transform.localScale = new Vector3(Mathf.Min(AppContext.DefaultCanvasScale, svgScale), Mathf.Min(AppContext.DefaultCanvasScale, svgScale), 1); ;
+                    _svgRenderer.transform.localScale = new Vector3(Mathf.Min(AppContext.DefaultCanvasScale, svgScale), Mathf.Min(AppContext.DefaultCanvasScale, svgScale), 1);
                 }
 
                 _svgRenderer.UpdateRenderer();
@@ -1551,14 +1544,14 @@ using SVGImporter;
         {
             if (AppContext.gameMode != GameModeEvent.Mode.Normal) return;
 
-            coloringSvgCanvas.GetComponent<SVGCanvas>().InitLayers();
+            coloringSvgCanvas.InitLayers();
         }
         
         public void ResetCustomGame()
         {
             if (AppContext.gameMode != GameModeEvent.Mode.Custom) return;
 
-            customSvgCanvas.GetComponent<SVGCanvas>().InitLayers();
+            customSvgCanvas.InitLayers();
         }
 
         void pauseGame()
@@ -1678,12 +1671,12 @@ using SVGImporter;
         {
             ResetColoringGame();
 
-            string vectorGraphics = gameObject.GetComponent<SVGRenderer>().vectorGraphics.svgFile;
+            string svgFile = gameObject.GetComponent<SVGRenderer>().vectorGraphics.svgFile;
 
             Texture2D tex;
             MeshFilter meshFilter = gameObject.GetComponent<MeshFilter>();
 
-            SVGImporterUtil.GetTextures2(vectorGraphics, meshFilter.mesh, out tex, (int)4, (int)250, FilterMode.Bilinear);
+            SVGImporterUtil.GetTextures2(svgFile, meshFilter.mesh, out tex, 4, 250, FilterMode.Bilinear);
 
             if (scale < 1.0f)
             {
@@ -1704,11 +1697,11 @@ using SVGImporter;
             ResetColoringGame();
 
             Texture2D tex;
-            string vectorGraphics = gameObject.GetComponent<SVGRenderer>().vectorGraphics.svgFile;
+            string svgFile = gameObject.GetComponent<SVGRenderer>().vectorGraphics.svgFile;
 
             MeshFilter meshFilter = gameObject.GetComponent<MeshFilter>();
 
-            SVGImporterUtil.GetTexturesFormat(format, vectorGraphics, meshFilter.mesh, out tex, (int)16, (int)250, FilterMode.Bilinear);
+            SVGImporterUtil.GetTexturesFormat(format, svgFile, meshFilter.mesh, out tex, 16, 250, FilterMode.Bilinear);
 
             if (scale < 1.0f)
             {

@@ -51,7 +51,7 @@ public class SoundController : MonoBehaviour
     }
 
     public void Refresh(string filename) {
-        int num = int.Parse(Regex.Match(filename, @"\d+").Value);
+        int bgmNumber = int.Parse(Regex.Match(filename, @"\d+").Value);
 
         bool allBgmFalse = true;
 
@@ -75,7 +75,7 @@ public class SoundController : MonoBehaviour
 
         // Restarts from the first track only when the toggled clip is at or before the current
         // position (bgm number is 1-based, iterator 0-based).
-        if (num <= iterator + 1) {
+        if (bgmNumber <= iterator + 1) {
             iterator = 0;
             Play();
         }
