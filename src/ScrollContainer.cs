@@ -44,7 +44,7 @@ public class ScrollContainer : MonoBehaviour
     /// Scrolls so the button whose label equals index+1 sits in the middle. If no label matches,
     /// nothing moves.
     /// </summary>
-    public void FitPositonAtIndex(int index)
+    public void FitPositionAtIndex(int index)
     {
         Vector2 screenSize = ((RectTransform)transform).GetSize();
 

@@ -35,7 +35,7 @@ public class SnapScrollContainer : MonoBehaviour
         svgRenderer = svgCanvas.GetComponent<SVGRenderer>();
     }
 
-    public void FitPositonAtIndex(int index) {
+    public void FitPositionAtIndex(int index) {
         var size = ((RectTransform)transform).GetSize();
         // Divides by 18 because each snap page is one panel of two nine-button rows.
         GetComponent<ScrollSnap>().SnapToIndex(index / 18);

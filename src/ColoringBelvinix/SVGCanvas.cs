@@ -182,7 +182,7 @@ public class SVGCanvas : MonoBehaviour, IEventReceiver<UIEvent>, IEventReceiver<
         // Only the first touch is read. The mouse-button checks below let the same path work in
         // the editor.
         bool isTouched = Input.touchCount >= 1 && Input.GetTouch(0).phase == TouchPhase.Began;
-        bool isReleassed = Input.touchCount >= 1 && Input.GetTouch(0).phase == TouchPhase.Ended;
+        bool isReleased = Input.touchCount >= 1 && Input.GetTouch(0).phase == TouchPhase.Ended;
 
         if (isTouched || Input.GetMouseButtonDown(0)) {
             mouseAction = "canvas";
@@ -199,7 +199,7 @@ public class SVGCanvas : MonoBehaviour, IEventReceiver<UIEvent>, IEventReceiver<
                 isTouchedIn = false;
             }
 
-        }else if (isReleassed || Input.GetMouseButtonUp(0)){
+        }else if (isReleased || Input.GetMouseButtonUp(0)){
 
             // The release is tested at the press position, not the release position, so a drag
             // paints the region where it started.
@@ -227,7 +227,7 @@ public class SVGCanvas : MonoBehaviour, IEventReceiver<UIEvent>, IEventReceiver<
 
     private void DrawColoringCanvas(){
         bool isTouched = Input.touchCount >= 1 && Input.GetTouch(0).phase == TouchPhase.Began;
-        bool isReleassed = Input.touchCount >= 1 && Input.GetTouch(0).phase == TouchPhase.Ended;
+        bool isReleased = Input.touchCount >= 1 && Input.GetTouch(0).phase == TouchPhase.Ended;
 
         if (isTouched || Input.GetMouseButtonDown(0)) {
             timePressed = Time.time;
@@ -250,7 +250,7 @@ public class SVGCanvas : MonoBehaviour, IEventReceiver<UIEvent>, IEventReceiver<
             }else{
                 isTouchedIn = false;
             }
-        }else if (isReleassed || Input.GetMouseButtonUp(0)){
+        }else if (isReleased || Input.GetMouseButtonUp(0)){
             isMousePressed = false;
             Vector3 pos = Camera.main.ScreenToWorldPoint(downPosition);
             // As in custom mode, the hit test uses downPosition, so painting follows the press
@@ -264,7 +264,7 @@ public class SVGCanvas : MonoBehaviour, IEventReceiver<UIEvent>, IEventReceiver<
             // With no palette class selected, the release never paints. It only gives feedback
             // when the touch began on the canvas.
             if(AppContext.currentClsName == null){
-                if(AppContext.currentClsName == null && isTouchedIn && mouseAction.Equals("canvas")){
+                if(isTouchedIn && mouseAction.Equals("canvas")){
                     if(GameHelper.gameData.Settings.Vibrator == true){
                         Vibration.Vibrate(AppContext.SHORT_VIBRATE);
                     }
@@ -306,7 +306,7 @@ public class SVGCanvas : MonoBehaviour, IEventReceiver<UIEvent>, IEventReceiver<
             if(!hit.collider.name.Equals(name)){
                 return;
             }
-            Vector2 localPositoin = transform.worldToLocalMatrix.MultiplyPoint(GUIPointToWorld(touch));
+            Vector2 localPosition = transform.worldToLocalMatrix.MultiplyPoint(GUIPointToWorld(touch));
 
             SVGLayer[] layers = _renderer.vectorGraphics.layers;
             int length = layers.Length;
@@ -318,7 +318,7 @@ public class SVGCanvas : MonoBehaviour, IEventReceiver<UIEvent>, IEventReceiver<
             for (int i = 0; i < length; i++) {
                 if (layers[i].shapes != null){
                     for (int j = 0, l = layers[i].shapes.Length ; j < l; ++j) {
-                        if (InsideShape(layers[i].shapes[j], localPositoin) && layers[i].shapes[j].fill.className.Length > 0) {
+                        if (InsideShape(layers[i].shapes[j], localPosition) && layers[i].shapes[j].fill.className.Length > 0) {
 
                             // paintedCount goes up only on a shape's first paint. Repainting a
                             // shape with another custom colour does not count again.
@@ -356,7 +356,7 @@ public class SVGCanvas : MonoBehaviour, IEventReceiver<UIEvent>, IEventReceiver<
             if(!hit.collider.name.Equals(name)){
                 return;
             }
-            Vector2 localPositoin = transform.worldToLocalMatrix.MultiplyPoint(GUIPointToWorld(touch));
+            Vector2 localPosition = transform.worldToLocalMatrix.MultiplyPoint(GUIPointToWorld(touch));
 
             Color32 colorTemp = new Color32(0, 0, 0, 255);
             SVGLayer[] layers = _renderer.vectorGraphics.layers;
@@ -369,7 +369,7 @@ public class SVGCanvas : MonoBehaviour, IEventReceiver<UIEvent>, IEventReceiver<
                         // pure black RGB, has a class, and that class equals the selected palette
                         // class. A tap on a region of another number only gives the vibration
                         // below.
-                        if (InsideShape(layers[i].shapes[j], localPositoin) && !layers[i].shapes[j].fill.color.CompareRGB(colorTemp) && layers[i].shapes[j].fill.className.Length > 0 && AppContext.currentClsName.Equals(layers[i].shapes[j].fill.className)) {
+                        if (InsideShape(layers[i].shapes[j], localPosition) && !layers[i].shapes[j].fill.color.CompareRGB(colorTemp) && layers[i].shapes[j].fill.className.Length > 0 && AppContext.currentClsName.Equals(layers[i].shapes[j].fill.className)) {
 
                             if(!layers[i].shapes[j].fill.isPainted){
                                 ++paintedCount;
@@ -506,9 +506,9 @@ public class SVGCanvas : MonoBehaviour, IEventReceiver<UIEvent>, IEventReceiver<
             isMousePressed = false;
             return;
         }
-        // InitLayers2 first clears the previous hint colour from unpainted shapes. Then only the
-        // new class is tinted.
-        InitLayers2();
+        // ResetUnsavedLayers first clears the previous hint colour from unpainted shapes. Then only
+        // the new class is tinted.
+        ResetUnsavedLayers();
         AppContext.currentClsName = className;
         // paletteButtons must hold a key for every class name that appears in the picture, or this
         // lookup throws.
@@ -517,8 +517,8 @@ public class SVGCanvas : MonoBehaviour, IEventReceiver<UIEvent>, IEventReceiver<
         
         // The first run of digits in the class name is used as the palette index. A class name
         // without digits makes int.Parse throw.
-        int num = int.Parse(Regex.Match(className, @"\d+").Value);
-        scrollContainer.FitPositonAtIndex(num);
+        int paletteIndex = int.Parse(Regex.Match(className, @"\d+").Value);
+        scrollContainer.FitPositionAtIndex(paletteIndex);
 
         SVGLayer[] layers = _renderer.vectorGraphics.layers;
         for (int i = 0, count = layers.Length; i < count; i++) {
@@ -535,7 +535,7 @@ public class SVGCanvas : MonoBehaviour, IEventReceiver<UIEvent>, IEventReceiver<
     }
 
     public void DrawDuplicateLayer(){
-        InitLayers2();
+        ResetUnsavedLayers();
 
         SVGLayer[] layers = _renderer.vectorGraphics.layers;
         for (int i = 0, count = layers.Length; i < count; i++) {
@@ -572,7 +572,7 @@ public class SVGCanvas : MonoBehaviour, IEventReceiver<UIEvent>, IEventReceiver<
     }
 
     public void DrawPieceLayer(){
-        InitLayers2();
+        ResetUnsavedLayers();
 
         SVGLayer[] layers = _renderer.vectorGraphics.layers;
         for (int i = 0, count = layers.Length; i < count; i++) {
@@ -736,11 +736,11 @@ public class SVGCanvas : MonoBehaviour, IEventReceiver<UIEvent>, IEventReceiver<
     }
 
     /// <summary>
-    /// InitLayers2 resets every unsaved classed shape to white and unpainted, and marks all others
-    /// painted. This wipes hint and guide tints without touching saved progress. Shapes without a
-    /// class are marked painted here, so the first-unfinished search skips them.
+    /// ResetUnsavedLayers resets every unsaved classed shape to white and unpainted, and marks all
+    /// others painted. This wipes hint and guide tints without touching saved progress. Shapes
+    /// without a class are marked painted here, so the first-unfinished search skips them.
     /// </summary>
-    private void InitLayers2(){
+    private void ResetUnsavedLayers(){
             
             SVGLayer[] layers = _renderer.vectorGraphics.layers;
             for (int i = 0, count = layers.Length; i < count; i++) {
@@ -779,8 +779,7 @@ public class SVGCanvas : MonoBehaviour, IEventReceiver<UIEvent>, IEventReceiver<
     public void DrawOrgLayers(){
         var orgLayers = _renderer.vectorGraphics.orgLayers;
         var layers = _renderer.vectorGraphics.layers;
-        int length = layers.Length;
-        for (int i = 0, count = length; i < count; i++) {
+        for (int i = 0, count = layers.Length; i < count; i++) {
             if (layers[i].shapes != null){
                 for (int j = 0, l = layers[i].shapes.Length ; j < l; ++j) {
                     layers[i].shapes[j].fill.color = orgLayers[i].shapes[j].fill.color;
@@ -923,7 +922,6 @@ public class SVGCanvas : MonoBehaviour, IEventReceiver<UIEvent>, IEventReceiver<
     void _tick(){
         var orgLayers = _renderer.vectorGraphics.orgLayers;
         var layers = _renderer.vectorGraphics.layers;
-        int totalLayers = layers.Length;
         int randIndex = GetRandUnfinishedLayerIndex();
 
         BuildColoringRandLayer(layers, orgLayers, randIndex);
@@ -939,10 +937,10 @@ public class SVGCanvas : MonoBehaviour, IEventReceiver<UIEvent>, IEventReceiver<
         }
     }
 
-    void BuildCustomLayer(SVGLayer[] layers, SVGLayer[] orgLayers, int i, int size){
-        // Only layers with index i < size (the batch end) are touched. Layers without a class, or
+    void BuildCustomLayer(SVGLayer[] layers, SVGLayer[] orgLayers, int i, int batchEnd){
+        // Only layers with index i < batchEnd are touched. Layers without a class, or
         // without a saved custom colour, keep what they have.
-        if (i < 0 || i >= size || i >= layers.Length || layers[i].shapes == null || layers[i].shapes.Length == 0){
+        if (i < 0 || i >= batchEnd || i >= layers.Length || layers[i].shapes == null || layers[i].shapes.Length == 0){
                 return;
         }
         if(layers[i].shapes[0].fill.className.Length == 0){
@@ -962,10 +960,10 @@ public class SVGCanvas : MonoBehaviour, IEventReceiver<UIEvent>, IEventReceiver<
         }
     }
 
-    void BuildColoringLayer(SVGLayer[] layers, SVGLayer[] orgLayers, int i, int size){
+    void BuildColoringLayer(SVGLayer[] layers, SVGLayer[] orgLayers, int i, int batchEnd){
         // Only shapes[0] of each layer is painted and saved. Any further shapes in the layer are
         // left as they are.
-        if (i >= size || i >= layers.Length || layers[i].shapes == null || layers[i].shapes.Length == 0){
+        if (i >= batchEnd || i >= layers.Length || layers[i].shapes == null || layers[i].shapes.Length == 0){
                 return;
         }
         layers[i].shapes[0].fill.color = orgLayers[i].shapes[0].fill.color;
@@ -1136,7 +1134,7 @@ public class SVGCanvas : MonoBehaviour, IEventReceiver<UIEvent>, IEventReceiver<
     public void UpdateGuideLayer(string clsName){
         // Clears earlier tints first, so only the newly pressed palette class shows the guide
         // colour.
-        InitLayers2();
+        ResetUnsavedLayers();
 
         SVGLayer[] layers = _renderer.vectorGraphics.layers;
         for (int i = 0, count = layers.Length; i < count; i++) {
