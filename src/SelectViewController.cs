@@ -64,8 +64,8 @@ public class SelectViewController : MonoBehaviour, IEventReceiver<SelectViewEven
         // stage from the old value. SetGameStage relabels it later.
         AppContext.currentGameIdx = GameHelper.gameData.LastStage;
         // currentScene still holds the previous scene here, so the rating prompt appears only
-        // after returning from GameView. Line 71 overwrites it, so this check must stay above that
-        // line.
+        // after returning from GameView. The assignment below overwrites it, so this check must
+        // stay above it.
         if (AppContext.currentScene.Equals("GameView"))
         {
             // The prompt is shown through a short timer instead of directly during Start.
@@ -456,7 +456,7 @@ public class SelectViewController : MonoBehaviour, IEventReceiver<SelectViewEven
         // GetCanvasImage resizes only when this is below 1.
         Texture2D texture =
             GetCanvasImage(gameObject,
-                (float) GameHelper.gameData.ThumbnailSize.Width / (float) (AppContext.SVG_SIZE));
+                (float) GameHelper.gameData.ThumbnailSize.Width / AppContext.SVG_SIZE);
         byte[] saveData = null;
         // Only "jpg" and "jpeg" select JPEG at quality 50. Any other type string writes PNG.
         if (type.Equals("jpg") || type.Equals("jpeg"))

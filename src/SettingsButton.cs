@@ -84,7 +84,7 @@ public class SettingsButton : MonoBehaviour, IPointerClickHandler
 
     // Relative move of the line's bottom edge by 1850 units down. Playing the sequence backwards
     // restores it.
-    var settingsWidth = -1850f;
+    var lineOffsetY = -1850f;
     
     _lineTween = DOTween.Sequence()
       .SetAutoKill(false)
@@ -93,7 +93,7 @@ public class SettingsButton : MonoBehaviour, IPointerClickHandler
         DOTween.To(
           ()=> rectTransform.offsetMin, 
           x=> rectTransform.offsetMin = x, 
-          new Vector2(0, settingsWidth), 
+          new Vector2(0, lineOffsetY), 
           _duration
         ).SetRelative(true).SetEase(Ease.InOutSine)
       )
@@ -106,9 +106,9 @@ public class SettingsButton : MonoBehaviour, IPointerClickHandler
     button.onClick.AddListener(() => {
       isClicked = !isClicked;
       if(isClicked) {
-        PlayTxtTweens2(_txtRevealTweens.GetEnumerator(), false);
+        PlayTxtTweens(_txtRevealTweens.GetEnumerator(), false);
       } else {
-        PlayTxtTweens2(_txtRevealTweens.GetEnumerator(), true);
+        PlayTxtTweens(_txtRevealTweens.GetEnumerator(), true);
       }
       StartAnimation(isClicked);
 
@@ -135,9 +135,9 @@ public class SettingsButton : MonoBehaviour, IPointerClickHandler
     closeButton.onClick.AddListener(() => {
       isClicked = false;
       if(isClicked) {
-        PlayTxtTweens2(_txtRevealTweens.GetEnumerator(), false);
+        PlayTxtTweens(_txtRevealTweens.GetEnumerator(), false);
       } else {
-        PlayTxtTweens2(_txtRevealTweens.GetEnumerator(), true);
+        PlayTxtTweens(_txtRevealTweens.GetEnumerator(), true);
       }
       StartAnimation(isClicked);
 
@@ -193,49 +193,49 @@ public class SettingsButton : MonoBehaviour, IPointerClickHandler
     Ease ease = Ease.OutExpo;
 
     // 目標位置
-    float coloringY = 248f;
+    float soundX = 248f;
 
     // 初期位置
     float hideX = -1300f;
 
     // x座標
-    float horizontalX1 = 285f;
-    float horizontalX2 = 200f;
+    float dataX = 285f;
+    float horizontalX = 200f;
 
     // 目標位置
-    float bgmY, epilogueY;
-    bgmY = epilogueY = 285f; 
-    float soundY = 225f;
-    float howToY = 205f;
-    float creditY = 265f;
-    float vibratorY = 240f;
+    float bgmX, epilogueX;
+    bgmX = epilogueX = 285f; 
+    float pressHoldX = 225f;
+    float howToX = 205f;
+    float prologueX = 265f;
+    float vibrationX = 240f;
 
     var objectList = new TweenObject[]{
-      new TweenObject(GameObject.Find("txt_sound"),   coloringY,   hideX),
-      new TweenObject(GameObject.Find("horizontal1"), horizontalX2,  hideX),
-      new TweenObject(GameObject.Find("txt_bgm1"), bgmY,   hideX),
-      new TweenObject(GameObject.Find("txt_bgm2"), bgmY,   hideX),
-      new TweenObject(GameObject.Find("txt_bgm3"), bgmY,   hideX),
-      new TweenObject(GameObject.Find("horizontal2"), horizontalX2,  hideX),
-      new TweenObject(GameObject.Find("txt_press_hold"),   soundY,   hideX),
-      new TweenObject(GameObject.Find("horizontal3"), horizontalX2,  hideX),
-      new TweenObject(GameObject.Find("txt_vibration"),   vibratorY,   hideX),
-      new TweenObject(GameObject.Find("horizontal4"), horizontalX2,  hideX),
-      new TweenObject(GameObject.Find("txt_data_save"), horizontalX1,   hideX),
-      new TweenObject(GameObject.Find("horizontal5"), horizontalX2,  hideX),
-      new TweenObject(GameObject.Find("txt_data_load"), horizontalX1,   hideX),
-      new TweenObject(GameObject.Find("horizontal6"), horizontalX2,  hideX),
-      new TweenObject(GameObject.Find("txt_how_to"), howToY,   hideX),
-      new TweenObject(GameObject.Find("horizontal7"), horizontalX2,  hideX),
-      new TweenObject(GameObject.Find("txt_prologue"), creditY,   hideX),
-      new TweenObject(GameObject.Find("horizontal8"), horizontalX2,  hideX),
-      new TweenObject(GameObject.Find("txt_epilogue"), epilogueY,   hideX)
+      new TweenObject(GameObject.Find("txt_sound"),   soundX,   hideX),
+      new TweenObject(GameObject.Find("horizontal1"), horizontalX,  hideX),
+      new TweenObject(GameObject.Find("txt_bgm1"), bgmX,   hideX),
+      new TweenObject(GameObject.Find("txt_bgm2"), bgmX,   hideX),
+      new TweenObject(GameObject.Find("txt_bgm3"), bgmX,   hideX),
+      new TweenObject(GameObject.Find("horizontal2"), horizontalX,  hideX),
+      new TweenObject(GameObject.Find("txt_press_hold"),   pressHoldX,   hideX),
+      new TweenObject(GameObject.Find("horizontal3"), horizontalX,  hideX),
+      new TweenObject(GameObject.Find("txt_vibration"),   vibrationX,   hideX),
+      new TweenObject(GameObject.Find("horizontal4"), horizontalX,  hideX),
+      new TweenObject(GameObject.Find("txt_data_save"), dataX,   hideX),
+      new TweenObject(GameObject.Find("horizontal5"), horizontalX,  hideX),
+      new TweenObject(GameObject.Find("txt_data_load"), dataX,   hideX),
+      new TweenObject(GameObject.Find("horizontal6"), horizontalX,  hideX),
+      new TweenObject(GameObject.Find("txt_how_to"), howToX,   hideX),
+      new TweenObject(GameObject.Find("horizontal7"), horizontalX,  hideX),
+      new TweenObject(GameObject.Find("txt_prologue"), prologueX,   hideX),
+      new TweenObject(GameObject.Find("horizontal8"), horizontalX,  hideX),
+      new TweenObject(GameObject.Find("txt_epilogue"), epilogueX,   hideX)
     };
 
     for (int i = 0; i < objectList.Length; i++) {
       target = objectList[i].gameObject;
       float horDestX = objectList[i].targetPosX;
-      float horIntX = objectList[i].initPosX;
+      float horInitX = objectList[i].initPosX;
       
       // Row i waits (i+1)*0.05s and moves for 1-(i+1)*0.05s, so every row lands at 1s total. With
       // 19 rows the last one waits 0.95s and moves for 0.05s. Adding a row past 19 makes the
@@ -259,11 +259,11 @@ public class SettingsButton : MonoBehaviour, IPointerClickHandler
         .Pause()
         .Append(
           target.GetComponent<RectTransform>()
-          .DOAnchorPosX(horIntX, _duration - _time * (objectList.Length - i))
+          .DOAnchorPosX(horInitX, _duration - _time * (objectList.Length - i))
           .SetDelay((objectList.Length - i) * _time)
           .SetEase(ease)
         );
-      // Pairing each row's in and out tween lets PlayTxtTween2 hand over from one to the other
+      // Pairing each row's in and out tween lets PlayTxtTween hand over from one to the other
       // midway.
       _txtRevealTweens[i] = new TweenNode(_txtRevealInTweens[i], _txtRevealOutTweens[i]);
     }
@@ -300,16 +300,16 @@ public class SettingsButton : MonoBehaviour, IPointerClickHandler
   /// keys in Settings.Bgm. Turning a track on also makes it the selected track; turning it off
   /// leaves SelectedBgm as it was.
   /// </summary>
-  private void OnToggleBgm(GameObject obj, Toggle toggle)
+  private void OnToggleBgm(GameObject bgm, Toggle toggle)
   {
-    GameHelper.gameData.Settings.Bgm[obj.name] = toggle.isOn;
+    GameHelper.gameData.Settings.Bgm[bgm.name] = toggle.isOn;
     if(toggle.isOn) {
-      GameHelper.gameData.Settings.SelectedBgm = obj.name;
+      GameHelper.gameData.Settings.SelectedBgm = bgm.name;
     }
     
     var settingJsonPath = Application.persistentDataPath + "/" + AppContext.gameDataPath;
     GameHelper.WriteJsonData(settingJsonPath, GameDataType.Serialize.ToJson(GameHelper.gameData));
-    GameObject.Find("SoundController").GetComponent<SoundController>().Refresh(obj.name);
+    GameObject.Find("SoundController").GetComponent<SoundController>().Refresh(bgm.name);
   }
 
   private void OnToggleVibrator(bool isChecked)
@@ -368,7 +368,7 @@ public class SettingsButton : MonoBehaviour, IPointerClickHandler
   {
     // Sandbox reloads from the local file only, with no network check, then rebuilds thumbnails
     // the same way as a cloud load.
-    if(AppContext.isSandbox == true) {
+    if(AppContext.isSandbox) {
       _loadingCount = 0;
       _alert = GameObject.Find("SyncCanvas").GetComponent<SyncAlert>();
       _alert.Show();
@@ -398,7 +398,7 @@ public class SettingsButton : MonoBehaviour, IPointerClickHandler
       // _loadingCount counts steps across both coroutines, Games.Length each, so progress goes
       // from 0 to 1 over two passes. Example: 10 games gives steps of 1/20.
       _loadingCount = 0;
-      if(GameHelper.gameData.IsLoadCloudData == true) {
+      if(GameHelper.gameData.IsLoadCloudData) {
         ToastHelper.ShowToast(Localized.GetString("data_has_already_loaded_from_the_server"), false);
       }
 
@@ -416,7 +416,7 @@ public class SettingsButton : MonoBehaviour, IPointerClickHandler
           }
 
           if(bytes.Length > 0) {
-            var loadData = GameDataType.GameData.FromJson(((string)Encoding.UTF8.GetString(bytes)).ToString());
+            var loadData = GameDataType.GameData.FromJson(Encoding.UTF8.GetString(bytes));
             // The flag is set before writing, so the local file records that cloud data has been
             // applied. A later load then warns but still proceeds.
             loadData.IsLoadCloudData = true;
@@ -462,14 +462,14 @@ public class SettingsButton : MonoBehaviour, IPointerClickHandler
     var _tmpSVGRendererAsset = Resources.Load("TmpSVGRenderer") as GameObject;
     _tmpSVGRenderer = Instantiate(
       _tmpSVGRendererAsset, 
-      transform.parent.transform, 
+      transform.parent, 
       false
     );
     renderer = _tmpSVGRenderer.GetComponent<SVGRenderer>();
 
     _alert.StartProgress();
     foreach (GameDataType.Game game in _games) {
-      _alert.Progress((float)_loadingCount / (float)(GameHelper.gameData.Games.Length * 2));
+      _alert.Progress((float)_loadingCount / (GameHelper.gameData.Games.Length * 2));
 
       var svgAsset = Resources.Load<SVGAsset>(game.Asset.Coloring.File);      
       renderer.vectorGraphics = svgAsset;
@@ -510,7 +510,7 @@ public class SettingsButton : MonoBehaviour, IPointerClickHandler
       (content.GetComponentsInChildren<RawImage>()[i].texture as Texture2D).LoadImage(bytes);
       _loadingCount += 1;
 
-      _alert.Progress((float)_loadingCount / (float)(GameHelper.gameData.Games.Length * 2));
+      _alert.Progress((float)_loadingCount / (GameHelper.gameData.Games.Length * 2));
       yield return null;
     }
     bytes = null;
@@ -536,9 +536,9 @@ public class SettingsButton : MonoBehaviour, IPointerClickHandler
 
   private void ShowPrologue() 
   {
-    GameObject epilogueCanvas = GameObject.Find("PrologueCanvas");
-    var epilogue = epilogueCanvas.GetComponent<Epilogue>();
-    epilogue.Show();    
+    GameObject prologueCanvas = GameObject.Find("PrologueCanvas");
+    var prologue = prologueCanvas.GetComponent<Epilogue>();
+    prologue.Show();    
   }
 
   private void ShowEpilogue()
@@ -641,7 +641,7 @@ public class SettingsButton : MonoBehaviour, IPointerClickHandler
   {
     int count = 0;
     foreach(KeyValuePair<string, bool> kv in GameHelper.gameData.Settings.Bgm) {
-      if(kv.Value == true) {
+      if(kv.Value) {
         count++;
       }
     }
@@ -652,9 +652,9 @@ public class SettingsButton : MonoBehaviour, IPointerClickHandler
   {
     isClicked = !isClicked;
     if(isClicked) {
-      PlayTxtTweens2(_txtRevealTweens.GetEnumerator(), false);
+      PlayTxtTweens(_txtRevealTweens.GetEnumerator(), false);
     } else {
-      PlayTxtTweens2(_txtRevealTweens.GetEnumerator(), true);
+      PlayTxtTweens(_txtRevealTweens.GetEnumerator(), true);
     }
     StartAnimation(isClicked);
     if(isClicked) {
@@ -670,13 +670,13 @@ public class SettingsButton : MonoBehaviour, IPointerClickHandler
     PlayTween(_closeButtonTween, isClicked);
   }
 
-  private void PlayTxtTweens2(IEnumerator tweens, bool isReverse) 
+  private void PlayTxtTweens(IEnumerator tweens, bool isReverse) 
   {
     var idx = 0;
     while(tweens.MoveNext()) {
       TweenNode node = (TweenNode)tweens.Current;
 
-      PlayTxtTween2(node, isReverse);
+      PlayTxtTween(node, isReverse);
       idx++;
     }
   }
@@ -687,7 +687,7 @@ public class SettingsButton : MonoBehaviour, IPointerClickHandler
   /// plays on. Example: reverse stopped at 0.3s of 1s gives forwardPosition 0.3, so forward starts
   /// at 0.7 and the row does not jump back to its start.
   /// </summary>
-  private void PlayTxtTween2(TweenNode tweenNode, bool isReverse)
+  private void PlayTxtTween(TweenNode tweenNode, bool isReverse)
   {
     if(!isReverse) {
       var forwardPosition = 1f;
@@ -753,7 +753,7 @@ public class SettingsButton : MonoBehaviour, IPointerClickHandler
     SVGHelper.InitLayers(renderer, mode, idx);
     // The scale is the thumbnail width divided by the SVG size. Example: 250/1000 gives 0.25.
     // Scales of 1 or more are not resized.
-    Texture2D canvasImage = GetCanvasImage(renderer, (float)GameHelper.gameData.ThumbnailSize.Width / (float)AppContext.SVG_SIZE);
+    Texture2D canvasImage = GetCanvasImage(renderer, (float)GameHelper.gameData.ThumbnailSize.Width / AppContext.SVG_SIZE);
     
     var bytes = canvasImage.EncodeToPNG();
     File.WriteAllBytes(path + ".png", bytes);
