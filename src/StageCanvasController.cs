@@ -27,7 +27,7 @@ public class StageCanvasController : MonoBehaviour
 
     public void Init()
     {
-        InitAsync(() => global::AppContext.isLaunched = true);
+        InitAsync(() => AppContext.isLaunched = true);
     }
 
     /// <summary>
@@ -38,8 +38,8 @@ public class StageCanvasController : MonoBehaviour
     {
         GetComponent<Canvas>().enabled = false;
 
-        var snapu = transform.Find("StageScrollView").gameObject;
-        this.snap = snapu.GetComponent<ScrollSnap>();
+        var scrollView = transform.Find("StageScrollView").gameObject;
+        this.snap = scrollView.GetComponent<ScrollSnap>();
         this.snap.onRelease.AddListener(OnRelease);
 
         // 스테이지 보여주기
@@ -49,7 +49,7 @@ public class StageCanvasController : MonoBehaviour
             SetGameStage();
 
             // Any stageMode other than "coloring" is treated as Custom here.
-            global::AppContext.gameMode =
+            AppContext.gameMode =
                 stageMode.Equals("coloring") ? GameModeEvent.Mode.Coloring : GameModeEvent.Mode.Custom;
 
             // StageModeButton의 Position 정보 리셋
@@ -63,8 +63,8 @@ public class StageCanvasController : MonoBehaviour
         // Relies on StageContent's RawImage children being in the same order as
         // AppContext.thumbnails, which holds only while nothing else under StageContent has a
         // RawImage.
-        GameObject.Find("StageContent").GetComponentsInChildren<RawImage>()[global::AppContext.currentGameIdx].texture =
-            global::AppContext.thumbnails[global::AppContext.currentGameIdx];
+        GameObject.Find("StageContent").GetComponentsInChildren<RawImage>()[AppContext.currentGameIdx].texture =
+            AppContext.thumbnails[AppContext.currentGameIdx];
     }
 
     private void OnRelease(int idx)
@@ -80,19 +80,19 @@ public class StageCanvasController : MonoBehaviour
     private IEnumerator AddGameStage(Action callback)
     {
         var resWidth = Screen.currentResolution.width;
-        // Holds the aspect ratio height/width, not a height; for 2960x1440 it is about 2.06.
-        var resHeight = (float)Screen.currentResolution.height / resWidth;
+        // Height over width; for 2960x1440 it is about 2.06.
+        var aspectRatio = (float)Screen.currentResolution.height / resWidth;
         var orgDefaultScale = 0.835f;
         var defaultScale = 0.835f;
         // Maps aspect 18.5:9 (about 2.056) to scale 0.835 and 16:9 (about 1.778) to 0.730, so
         // wider screens get smaller thumbnails.
-        defaultScale = NumberUtils.LerpRange(resHeight, 18.5f / 9, 16f / 9, 0.835f,
+        defaultScale = NumberUtils.LerpRange(aspectRatio, 18.5f / 9, 16f / 9, 0.835f,
             0.730f);
 
         var stageHeight = 1200;
         // Same idea for the view height: aspect 18.5:9 gives 1200 and 1280:768 (about 1.667) gives
         // 1000.
-        stageHeight = (int)NumberUtils.LerpRange(resHeight, 18.5f / 9, 1280f / 768, 1200,
+        stageHeight = (int)NumberUtils.LerpRange(aspectRatio, 18.5f / 9, 1280f / 768, 1200,
             1000);
         transform.Find("StageScrollView").GetComponent<RectTransform>().SetHeight(stageHeight);
 
@@ -121,7 +121,7 @@ public class StageCanvasController : MonoBehaviour
 
             // Sized by the games count, but filled once per sprite; more sprites than games would
             // index past the end.
-            global::AppContext.thumbnails = new Texture2D[games.Length];
+            AppContext.thumbnails = new Texture2D[games.Length];
 
 
             var i = 0;
@@ -152,7 +152,7 @@ public class StageCanvasController : MonoBehaviour
                     rawImage.transform.localScale = new Vector3(defaultScale, defaultScale, 1f);
                 }
 
-                global::AppContext.thumbnails[i] = sprite.texture;
+                AppContext.thumbnails[i] = sprite.texture;
 
                 // 스테이지 뷰 이미지 설정
                 SaveImage(rawImage.texture as Texture2D, "png",
@@ -172,7 +172,7 @@ public class StageCanvasController : MonoBehaviour
             // Set only after both caches are written, so an interrupted first run repeats the
             // whole setup.
             GameHelper.gameData.IsLaunched = true;
-            GameHelper.WriteJsonData(Application.persistentDataPath + "/" + global::AppContext.gameDataPath,
+            GameHelper.WriteJsonData(Application.persistentDataPath + "/" + AppContext.gameDataPath,
                 GameDataType.Serialize.ToJson(GameHelper.gameData));
 
             // The callback runs only after every thumbnail has been added.
@@ -185,16 +185,16 @@ public class StageCanvasController : MonoBehaviour
             var prefab = (GameObject)Resources.Load("StageRawImage");
             // 최초 실행이 아닌경우 by application 정보 불러오기
             // 캐시에서 가져옴, 없을시 다시 원본 파일에서 불러옴
-            if (global::AppContext.thumbnails != null)
+            if (AppContext.thumbnails != null)
             {
                 // 캐시된 이미지가 있는 경우
                 stageMode = GameHelper.gameData.LastMode;
-                for (var i = 0; i < global::AppContext.thumbnails.Length; i++)
+                for (var i = 0; i < AppContext.thumbnails.Length; i++)
                 {
                     var go = Instantiate(prefab, content.transform, false);
                     var rawImage = go.GetComponent<RawImage>();
                     go.GetComponent<StageImageButton>().index = i;
-                    rawImage.texture = global::AppContext.thumbnails[i];
+                    rawImage.texture = AppContext.thumbnails[i];
                     if (i < 8)
                     {
                         var saveScale = 0.36f + i * 0.072f;
@@ -216,7 +216,7 @@ public class StageCanvasController : MonoBehaviour
             {
                 // Nothing is in memory yet, so every thumbnail is read from the folder of the last
                 // saved mode.
-                global::AppContext.thumbnails = new Texture2D[games.Length];
+                AppContext.thumbnails = new Texture2D[games.Length];
                 stageMode = GameHelper.gameData.LastMode;
                 var directoryPath = Application.persistentDataPath + "/" + stageMode;
                 var path = "";
@@ -245,7 +245,7 @@ public class StageCanvasController : MonoBehaviour
                     ImageConversion.LoadImage(texture, fileData);
 
                     // 캐시에 thumbnail 할당
-                    global::AppContext.thumbnails[i] = texture;
+                    AppContext.thumbnails[i] = texture;
 
                     var go = Instantiate(prefab, content.transform, false);
                     var rawImage = go.GetComponent<RawImage>();
@@ -317,8 +317,8 @@ public class StageCanvasController : MonoBehaviour
         var fileData = File.ReadAllBytes(path);
         // Decodes into the existing texture, so AppContext.thumbnails, which shares those objects,
         // changes as well.
-        var tar = content.GetComponentsInChildren<RawImage>()[currentIndex].texture as Texture2D;
-        ImageConversion.LoadImage(tar, fileData);
+        var texture = content.GetComponentsInChildren<RawImage>()[currentIndex].texture as Texture2D;
+        ImageConversion.LoadImage(texture, fileData);
 
         for (var i = 0; i < games.Length; i++)
         {
@@ -335,8 +335,8 @@ public class StageCanvasController : MonoBehaviour
             }
 
             fileData = File.ReadAllBytes(path);
-            tar = content.GetComponentsInChildren<RawImage>()[i].texture as Texture2D;
-            ImageConversion.LoadImage(tar, fileData);
+            texture = content.GetComponentsInChildren<RawImage>()[i].texture as Texture2D;
+            ImageConversion.LoadImage(texture, fileData);
             yield return null;
         }
 
@@ -361,20 +361,20 @@ public class StageCanvasController : MonoBehaviour
                 
                 if (mode.Equals("coloring"))
                 {
-                    rawImage.texture = global::AppContext.coloringThumbnails[i];
+                    rawImage.texture = AppContext.coloringThumbnails[i];
                 }
                 else
                 {
-                    rawImage.texture = global::AppContext.customThumbnails[i];
+                    rawImage.texture = AppContext.customThumbnails[i];
                 }
 
-                global::AppContext.thumbnails[i] = rawImage.texture as Texture2D;
+                AppContext.thumbnails[i] = rawImage.texture as Texture2D;
             }
         }
         else
         {
-            global::AppContext.coloringThumbnails = new Texture2D[games.Length];
-            global::AppContext.customThumbnails = new Texture2D[games.Length];
+            AppContext.coloringThumbnails = new Texture2D[games.Length];
+            AppContext.customThumbnails = new Texture2D[games.Length];
 
             //첫번째 선택한 이미지 빠르게 불러오기
             var currentIndex = snap.CurrentIndex;
@@ -389,21 +389,21 @@ public class StageCanvasController : MonoBehaviour
 
             var fileData = File.ReadAllBytes(path);
             var rawImage = content.GetComponentsInChildren<RawImage>()[currentIndex];
-            var tar = rawImage.texture as Texture2D;
-            ImageConversion.LoadImage(tar, fileData);
+            var texture = rawImage.texture as Texture2D;
+            ImageConversion.LoadImage(texture, fileData);
 
             if (mode.Equals("coloring"))
             {
-                global::AppContext.coloringThumbnails[currentIndex] = rawImage.texture as Texture2D;
-                global::AppContext.customThumbnails[currentIndex] = global::AppContext.thumbnails[currentIndex];
+                AppContext.coloringThumbnails[currentIndex] = rawImage.texture as Texture2D;
+                AppContext.customThumbnails[currentIndex] = AppContext.thumbnails[currentIndex];
             }
             else
             {
-                global::AppContext.customThumbnails[currentIndex] = rawImage.texture as Texture2D;
-                global::AppContext.coloringThumbnails[currentIndex] = global::AppContext.thumbnails[currentIndex];
+                AppContext.customThumbnails[currentIndex] = rawImage.texture as Texture2D;
+                AppContext.coloringThumbnails[currentIndex] = AppContext.thumbnails[currentIndex];
             }
 
-            global::AppContext.thumbnails[currentIndex] = rawImage.texture as Texture2D;
+            AppContext.thumbnails[currentIndex] = rawImage.texture as Texture2D;
 
             for (var i = 0; i < games.Length; i++)
             {
@@ -420,21 +420,21 @@ public class StageCanvasController : MonoBehaviour
 
                 fileData = File.ReadAllBytes(path);
                 rawImage = content.GetComponentsInChildren<RawImage>()[i];
-                tar = rawImage.texture as Texture2D;
-                ImageConversion.LoadImage(tar, fileData);
+                texture = rawImage.texture as Texture2D;
+                ImageConversion.LoadImage(texture, fileData);
 
                 if (mode.Equals("coloring"))
                 {
-                    global::AppContext.coloringThumbnails[i] = tar;
-                    global::AppContext.customThumbnails[i] = global::AppContext.thumbnails[i];
+                    AppContext.coloringThumbnails[i] = texture;
+                    AppContext.customThumbnails[i] = AppContext.thumbnails[i];
                 }
                 else
                 {
-                    global::AppContext.customThumbnails[i] = tar;
-                    global::AppContext.coloringThumbnails[i] = global::AppContext.thumbnails[i];
+                    AppContext.customThumbnails[i] = texture;
+                    AppContext.coloringThumbnails[i] = AppContext.thumbnails[i];
                 }
 
-                global::AppContext.thumbnails[i] = tar;
+                AppContext.thumbnails[i] = texture;
 
                 yield return null;
             }
@@ -452,11 +452,11 @@ public class StageCanvasController : MonoBehaviour
         byte[] bytes = null;
         if (type.Equals("jpg"))
         {
-            bytes = ImageConversion.EncodeToJPG((Texture2D)texture, 50);
+            bytes = ImageConversion.EncodeToJPG(texture, 50);
         }
         else if (type.Equals("png"))
         {
-            bytes = ImageConversion.EncodeToPNG((Texture2D)texture);
+            bytes = ImageConversion.EncodeToPNG(texture);
         }
 
         try

@@ -23,41 +23,41 @@ public class StageModeButtonHandler : MonoBehaviour
     /// </summary>
     public void SwitchPosition()
     {
-        var coloringSibilingIdx = coloringModeButton.transform.GetSiblingIndex();
-        var customSibilingIdx = customModeButton.transform.GetSiblingIndex();
-        var bgColorObject = "SelectTopImage";
-        var bgObject = "SelectBottomImage";
+        var coloringSiblingIdx = coloringModeButton.transform.GetSiblingIndex();
+        var customSiblingIdx = customModeButton.transform.GetSiblingIndex();
+        var topImageName = "SelectTopImage";
+        var bottomImageName = "SelectBottomImage";
 
-        if (global::AppContext.gameMode == GameModeEvent.Mode.Coloring)
+        if (AppContext.gameMode == GameModeEvent.Mode.Coloring)
         {
-            if (coloringSibilingIdx > customSibilingIdx)
+            if (coloringSiblingIdx > customSiblingIdx)
                 return;
 
             GameObject.Find("SelectBg").GetComponent<Image>().sprite =
                 Resources.Load<Sprite>("bg");
-            GameObject.Find(bgColorObject).GetComponent<Image>().color = new Color(38f / 255f, 154f / 255f, 192f / 255f);
-            GameObject.Find(bgObject).GetComponent<Image>().color =
+            GameObject.Find(topImageName).GetComponent<Image>().color = new Color(38f / 255f, 154f / 255f, 192f / 255f);
+            GameObject.Find(bottomImageName).GetComponent<Image>().color =
                 new Color(71f / 255f, 69f / 255f, 103f / 255f);
         }
-        else if (global::AppContext.gameMode == GameModeEvent.Mode.Custom)
+        else if (AppContext.gameMode == GameModeEvent.Mode.Custom)
         {
-            if (customSibilingIdx > coloringSibilingIdx)
+            if (customSiblingIdx > coloringSiblingIdx)
                 return;
 
             GameObject.Find("SelectBg").GetComponent<Image>().sprite =
                 Resources.Load<Sprite>("bg_custom_mode");
-            GameObject.Find(bgColorObject).GetComponent<Image>().color =
+            GameObject.Find(topImageName).GetComponent<Image>().color =
                 new Color(115f / 255f, 100f / 255f, 154f / 255f);
-            GameObject.Find(bgObject).GetComponent<Image>().color = new Color(81f / 255f, 69f / 255f, 109f / 255f);
+            GameObject.Find(bottomImageName).GetComponent<Image>().color = new Color(81f / 255f, 69f / 255f, 109f / 255f);
         }
 
 
-        Vector2 cp = coloringModeButton.GetComponent<RectTransform>().localPosition;
-        Vector2 cb = customModeButton.GetComponent<RectTransform>().localPosition;
-        coloringModeButton.GetComponent<RectTransform>().localPosition = cb;
-        customModeButton.GetComponent<RectTransform>().localPosition = cp;
-        coloringModeButton.transform.SetSiblingIndex(customSibilingIdx);
-        customModeButton.transform.SetSiblingIndex(coloringSibilingIdx);
+        Vector2 coloringPos = coloringModeButton.GetComponent<RectTransform>().localPosition;
+        Vector2 customPos = customModeButton.GetComponent<RectTransform>().localPosition;
+        coloringModeButton.GetComponent<RectTransform>().localPosition = customPos;
+        customModeButton.GetComponent<RectTransform>().localPosition = coloringPos;
+        coloringModeButton.transform.SetSiblingIndex(customSiblingIdx);
+        customModeButton.transform.SetSiblingIndex(coloringSiblingIdx);
 
         // The coloring label being fully opaque counts as the first layout; the labels then swap,
         // so only one button shows text at a time.
@@ -91,16 +91,16 @@ public class StageModeButtonHandler : MonoBehaviour
         var targetAlpha = 0.5f;
         var fadeTime = 0.45f;
         var halfFadeDuration = fadeTime / 2;
-        var bgColorObject = "SelectTopImage";
-        var bgObject = "SelectBottomImage";
+        var topImageName = "SelectTopImage";
+        var bottomImageName = "SelectBottomImage";
 
 
-        if (global::AppContext.gameMode == GameModeEvent.Mode.Coloring)
+        if (AppContext.gameMode == GameModeEvent.Mode.Coloring)
         {
-            global::AppContext.gameMode = GameModeEvent.Mode.Custom;
+            AppContext.gameMode = GameModeEvent.Mode.Custom;
             // The new mode is saved before images load, so the next launch opens in this mode.
             GameHelper.gameData.LastMode = "custom";
-            GameHelper.WriteJsonData(Application.persistentDataPath + "/" + global::AppContext.gameDataPath,
+            GameHelper.WriteJsonData(Application.persistentDataPath + "/" + AppContext.gameDataPath,
                 GameDataType.Serialize.ToJson(GameHelper.gameData));
             GameObject.Find("StageCanvas").GetComponent<StageCanvasController>().ChangeMode("custom", () => { });
             GameObject.Find("PopupCanvas").GetComponent<ModePopupDialog>().Show(GameModeEvent.Mode.Custom);
@@ -113,18 +113,18 @@ public class StageModeButtonHandler : MonoBehaviour
                         Resources.Load<Sprite>("bg_custom_mode");
                     GameObject.Find("SelectBg").GetComponent<Image>().DOFade(1, halfFadeDuration).SetEase(Ease.Flash);
                 });
-            GameObject.Find(bgColorObject).GetComponent<Image>().DOColor(new Color(115f / 255f, 100f / 255f, 154f / 255f), fadeTime).SetEase(Ease.Flash).OnComplete(() =>
+            GameObject.Find(topImageName).GetComponent<Image>().DOColor(new Color(115f / 255f, 100f / 255f, 154f / 255f), fadeTime).SetEase(Ease.Flash).OnComplete(() =>
             {
             });
-            GameObject.Find(bgObject).GetComponent<Image>().DOColor(new Color(81f / 255f, 69f / 255f, 109f / 255f), fadeTime).SetEase(Ease.Flash).OnComplete(() =>
+            GameObject.Find(bottomImageName).GetComponent<Image>().DOColor(new Color(81f / 255f, 69f / 255f, 109f / 255f), fadeTime).SetEase(Ease.Flash).OnComplete(() =>
             {
             });
         }
         else
         {
-            global::AppContext.gameMode = GameModeEvent.Mode.Coloring;
+            AppContext.gameMode = GameModeEvent.Mode.Coloring;
             GameHelper.gameData.LastMode = "coloring";
-            GameHelper.WriteJsonData(Application.persistentDataPath + "/" + global::AppContext.gameDataPath,
+            GameHelper.WriteJsonData(Application.persistentDataPath + "/" + AppContext.gameDataPath,
                 GameDataType.Serialize.ToJson(GameHelper.gameData));
             GameObject.Find("StageCanvas").GetComponent<StageCanvasController>().ChangeMode("coloring", () => { });
             GameObject.Find("PopupCanvas").GetComponent<ModePopupDialog>().Show(GameModeEvent.Mode.Coloring);
@@ -135,24 +135,24 @@ public class StageModeButtonHandler : MonoBehaviour
                         Resources.Load<Sprite>("bg");
                     GameObject.Find("SelectBg").GetComponent<Image>().DOFade(1, halfFadeDuration).SetEase(Ease.Flash);
                 });
-            GameObject.Find(bgColorObject).GetComponent<Image>().DOColor(new Color(38f / 255f, 154f / 255f, 192f / 255f), fadeTime).SetEase(Ease.Flash).OnComplete(() =>
+            GameObject.Find(topImageName).GetComponent<Image>().DOColor(new Color(38f / 255f, 154f / 255f, 192f / 255f), fadeTime).SetEase(Ease.Flash).OnComplete(() =>
             {
             });
-            GameObject.Find(bgObject).GetComponent<Image>().DOColor(new Color(71f / 255f, 69f / 255f, 103f / 255f), fadeTime).SetEase(Ease.Flash).OnComplete(() =>
+            GameObject.Find(bottomImageName).GetComponent<Image>().DOColor(new Color(71f / 255f, 69f / 255f, 103f / 255f), fadeTime).SetEase(Ease.Flash).OnComplete(() =>
             {
             });
         }
 
         // Positions and sibling indices are read before anything moves, so the swap uses the old
         // places.
-        Vector2 cp = coloringModeButton.GetComponent<RectTransform>().localPosition;
-        Vector2 cb = customModeButton.GetComponent<RectTransform>().localPosition;
-        var coloringSibilingIdx = coloringModeButton.transform.GetSiblingIndex();
-        var customSibilingIdx = customModeButton.transform.GetSiblingIndex();
+        Vector2 coloringPos = coloringModeButton.GetComponent<RectTransform>().localPosition;
+        Vector2 customPos = customModeButton.GetComponent<RectTransform>().localPosition;
+        var coloringSiblingIdx = coloringModeButton.transform.GetSiblingIndex();
+        var customSiblingIdx = customModeButton.transform.GetSiblingIndex();
         var duration = 0.5f;
         float startTime = 0;
 
-        coloringModeButton.GetComponent<RectTransform>().DOLocalMove(cb, duration, true).SetEase(Ease.Flash)
+        coloringModeButton.GetComponent<RectTransform>().DOLocalMove(customPos, duration, true).SetEase(Ease.Flash)
             .OnStart(() =>
             {
                 startTime = Time.time;
@@ -163,8 +163,8 @@ public class StageModeButtonHandler : MonoBehaviour
                 // the button coming to the front goes on top near the end of its travel.
                 if (Time.time - startTime > duration * 0.8)
                 {
-                    coloringModeButton.transform.SetSiblingIndex(customSibilingIdx);
-                    customModeButton.transform.SetSiblingIndex(coloringSibilingIdx);
+                    coloringModeButton.transform.SetSiblingIndex(customSiblingIdx);
+                    customModeButton.transform.SetSiblingIndex(coloringSiblingIdx);
                 }
             })
             .OnComplete(() =>
@@ -172,7 +172,7 @@ public class StageModeButtonHandler : MonoBehaviour
                 // Only the coloring button's tween clears isBusy; both moves last the same time.
                 isBusy = false;
             });
-        customModeButton.GetComponent<RectTransform>().DOLocalMove(cp, duration, true).SetEase(Ease.Flash)
+        customModeButton.GetComponent<RectTransform>().DOLocalMove(coloringPos, duration, true).SetEase(Ease.Flash)
             .OnUpdate(() => { });
 
         var isFirst = Math.Abs(coloringModeButton.transform.Find("Text").GetComponent<Text>().color.a - 1) < .0001f;
