@@ -128,9 +128,9 @@ public class ColorBar : MonoBehaviour, IEventReceiver<ColorChangeEvent>, IPointe
         }
 
         // Only x follows the pointer, and y stays at the bar's world y.
-        Vector2 pp = transform.position;
-        pp.x = this.transform.TransformPoint(thumbPosition).x;
-        thumbObject.transform.position = pp;
+        Vector2 thumbPos = transform.position;
+        thumbPos.x = this.transform.TransformPoint(thumbPosition).x;
+        thumbObject.transform.position = thumbPos;
 
         if (isHsvMode())
         {
@@ -161,7 +161,7 @@ public class ColorBar : MonoBehaviour, IEventReceiver<ColorChangeEvent>, IPointe
             // Outside HSV mode only the text changes, on a 0..255 scale. AppContext keeps its
             // values, so the raised colour is the previous one.
             txtField.text = Mathf
-                .FloorToInt((float)NumberUtils.LerpRange(thumbPosition.x, minP, maxP, 0.0000001f, 255f)).ToString();
+                .FloorToInt(NumberUtils.LerpRange(thumbPosition.x, minP, maxP, 0.0000001f, 255f)).ToString();
         }
 
         Debug.Log("index: " + index);
@@ -268,9 +268,9 @@ public class ColorBar : MonoBehaviour, IEventReceiver<ColorChangeEvent>, IPointe
                 float xPos = NumberUtils.LerpRange(h, 0, 1, 0, transform.GetWidth());
                 pos.x = xPos;
 
-                Vector2 pp = this.transform.position;
-                pp.x = this.transform.TransformPoint(pos).x;
-                thumbObject.transform.position = pp;
+                Vector2 thumbPos = this.transform.position;
+                thumbPos.x = this.transform.TransformPoint(pos).x;
+                thumbObject.transform.position = thumbPos;
 
                 // The shown value is floored and clamped to 0..360, so h 0.5 shows "180".
                 txtField.text = Mathf.Min(360, Mathf.Max(0, Mathf.Floor(h * 360))) + "";
@@ -281,9 +281,9 @@ public class ColorBar : MonoBehaviour, IEventReceiver<ColorChangeEvent>, IPointe
                 float xPos = NumberUtils.LerpRange(s, 0, 1, 0, transform.GetWidth());
                 pos.x = xPos;
 
-                Vector2 pp = this.transform.position;
-                pp.x = this.transform.TransformPoint(pos).x;
-                thumbObject.transform.position = pp;
+                Vector2 thumbPos = this.transform.position;
+                thumbPos.x = this.transform.TransformPoint(pos).x;
+                thumbObject.transform.position = thumbPos;
 
                 txtField.text = Mathf.Min(100, Mathf.Max(0, Mathf.Floor(s * 100))) + "";
             }
@@ -293,9 +293,9 @@ public class ColorBar : MonoBehaviour, IEventReceiver<ColorChangeEvent>, IPointe
                 float xPos = NumberUtils.LerpRange(v, 0, 1, 0, transform.GetWidth());
                 pos.x = xPos;
 
-                Vector2 pp = this.transform.position;
-                pp.x = this.transform.TransformPoint(pos).x;
-                thumbObject.transform.position = pp;
+                Vector2 thumbPos = this.transform.position;
+                thumbPos.x = this.transform.TransformPoint(pos).x;
+                thumbObject.transform.position = thumbPos;
 
                 txtField.text = Mathf.Min(100, Mathf.Max(0, Mathf.Floor(v * 100))) + "";
             }

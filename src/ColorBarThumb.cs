@@ -14,7 +14,7 @@ public class ColorBarThumb : MonoBehaviour, IBeginDragHandler, IDragHandler, IEn
     public void OnDrag(PointerEventData eventData)
     {
         GameObject parent = this.transform.parent.gameObject;
-        RectTransform transform = (RectTransform)parent.transform;
+        RectTransform parentRect = (RectTransform)parent.transform;
 
         Vector2 pos = parent.transform.worldToLocalMatrix.MultiplyPoint(eventData.position);
 
@@ -25,14 +25,14 @@ public class ColorBarThumb : MonoBehaviour, IBeginDragHandler, IDragHandler, IEn
         {
             thumbPosition.x = 0;
         }
-        else if (pos.x > transform.GetWidth())
+        else if (pos.x > parentRect.GetWidth())
         {
-            thumbPosition.x = transform.GetWidth();
+            thumbPosition.x = parentRect.GetWidth();
         }
 
-        Vector2 pp = this.transform.position;
-        pp.x = parent.transform.TransformPoint(thumbPosition).x;
-        this.transform.position = pp;
+        Vector2 thumbPos = this.transform.position;
+        thumbPos.x = parent.transform.TransformPoint(thumbPosition).x;
+        this.transform.position = thumbPos;
     }
 
     public void OnEndDrag(PointerEventData eventData)

@@ -56,10 +56,10 @@ public class ColorBarThumbContainer : MonoBehaviour, IPointerDownHandler, IBegin
             thumbPosition.x = (float)((thumbObject.GetComponent<RectTransform>().pivot.x) * (thumbObject.GetComponent<RectTransform>().GetWidth() * .5));
         }
 
-        Vector2 pp = this.transform.position;
+        Vector2 thumbPos = this.transform.position;
         // transform is the RectTransform cast of this object, so this matches
         // this.transform.TransformPoint.
-        pp.x = transform.TransformPoint(thumbPosition).x;
-        thumbObject.transform.position = pp;
+        thumbPos.x = transform.TransformPoint(thumbPosition).x;
+        thumbObject.transform.position = thumbPos;
     }
 }

@@ -45,20 +45,20 @@ public class DraggableHbar : MonoBehaviour, IBeginDragHandler, IDragHandler, IEn
         //부모 R - T 의 : 반지름, 반높이 로 충돌영역을 확정해놓음.
         if (MousePos.x > 0f)
         {
-            IconPos.x = (float)Math.Min(MousePos.x, rectParent.GetWidth() * 0.5f * threshold);
+            IconPos.x = Math.Min(MousePos.x, rectParent.GetWidth() * 0.5f * threshold);
         }
         else if (MousePos.x < 0f)
         {
-            IconPos.x = (float)Math.Max(MousePos.x, rectParent.GetWidth() * -0.5f * threshold);
+            IconPos.x = Math.Max(MousePos.x, rectParent.GetWidth() * -0.5f * threshold);
         }
 
         if (MousePos.y > 0f)
         {
-            IconPos.y = (float)Math.Min(MousePos.y, rectParent.GetHeight() * 0.5f * threshold);
+            IconPos.y = Math.Min(MousePos.y, rectParent.GetHeight() * 0.5f * threshold);
         }
         else if (MousePos.y < 0f)
         {
-            IconPos.y = (float)Math.Max(MousePos.y, rectParent.GetHeight() * -0.5f * threshold);
+            IconPos.y = Math.Max(MousePos.y, rectParent.GetHeight() * -0.5f * threshold);
         }
 
         if (direction == Direction.Both)
@@ -106,6 +106,6 @@ public class DraggableHbar : MonoBehaviour, IBeginDragHandler, IDragHandler, IEn
         // whole numbers before sampling.
         Color col = colorTargetObject.GetComponent<Image>().sprite.texture.GetPixel((int)pos.x, (int)pos.y);
         Debug.Log("col: " + col);
-        return (Color32) col;
+        return col;
     }
 }

@@ -36,22 +36,22 @@ public class DraggablePicker : MonoBehaviour, IBeginDragHandler, IDragHandler, I
 	}
 
 	public void OnDrag(PointerEventData eventData) {
-		RectTransform transform = (RectTransform) parentObject.transform;
+		RectTransform parentRect = (RectTransform) parentObject.transform;
 		Vector3 pos = parentObject.transform.worldToLocalMatrix.MultiplyPoint (eventData.position);
 
 		Vector2 rePosition = new Vector2 (pos.x, pos.y);
 		// A zero coordinate is left unchanged; otherwise each axis is limited to ±half the parent
 		// size times threshold, e.g. width 600 and threshold 0.8 allow ±240.
 		if (pos.x > 0) {
-			rePosition.x = Math.Min (pos.x, transform.GetWidth () * 0.5f * threshold);
+			rePosition.x = Math.Min (pos.x, parentRect.GetWidth () * 0.5f * threshold);
 		} else if (pos.x < 0) {
-			rePosition.x = Math.Max (pos.x, transform.GetWidth () * -0.5f * threshold);
+			rePosition.x = Math.Max (pos.x, parentRect.GetWidth () * -0.5f * threshold);
 		}
 
 		if (pos.y > 0) {
-			rePosition.y = Math.Min (pos.y, transform.GetHeight () * 0.5f * threshold);
+			rePosition.y = Math.Min (pos.y, parentRect.GetHeight () * 0.5f * threshold);
 		} else if (pos.y < 0) {
-			rePosition.y = Math.Max (pos.y, transform.GetHeight () * -0.5f * threshold);
+			rePosition.y = Math.Max (pos.y, parentRect.GetHeight () * -0.5f * threshold);
 		}
 
 		if (direction == Direction.Both) {

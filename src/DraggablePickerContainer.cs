@@ -62,9 +62,9 @@ public class DraggablePickerContainer : MonoBehaviour, IBeginDragHandler, IDragH
 	/// Colour is neither sampled nor broadcast.
 	/// </summary>
 	public void CalculatePosition(float s,float v){
-		float xx = 630*s-315;
-		float yy = 630*v-315;
-		Vector2 pos = new Vector2 (xx, yy);
+		float x = 630*s-315;
+		float y = 630*v-315;
+		Vector2 pos = new Vector2 (x, y);
 		if (direction == Direction.Both) {
 			thumbObject.transform.position = transform.TransformPoint (pos);
 		} else if (direction == Direction.Horizontal) {
@@ -81,21 +81,21 @@ public class DraggablePickerContainer : MonoBehaviour, IBeginDragHandler, IDragH
 	}
 
 	private void CalculatePosition(Vector2 pos) {
-		RectTransform transform = (RectTransform) parentObject.transform;
+		RectTransform parentRect = (RectTransform) parentObject.transform;
 		Vector2 rePosition = new Vector2 (pos.x, pos.y);
 
 		// Each axis is clamped separately with its own threshold component; with threshold (1,1)
 		// the thumb can reach the parent's edges.
 		if (pos.x > 0) {
-			rePosition.x = Math.Min (pos.x, transform.GetWidth () * 0.5f * threshold.x);
+			rePosition.x = Math.Min (pos.x, parentRect.GetWidth () * 0.5f * threshold.x);
 		} else if (pos.x < 0) {
-			rePosition.x = Math.Max (pos.x, transform.GetWidth () * -0.5f * threshold.x);
+			rePosition.x = Math.Max (pos.x, parentRect.GetWidth () * -0.5f * threshold.x);
 		}
 
 		if (pos.y > 0) {
-			rePosition.y = Math.Min (pos.y, transform.GetHeight () * 0.5f * threshold.y);
+			rePosition.y = Math.Min (pos.y, parentRect.GetHeight () * 0.5f * threshold.y);
 		} else if (pos.y < 0) {
-			rePosition.y = Math.Max (pos.y, transform.GetHeight () * -0.5f * threshold.y);
+			rePosition.y = Math.Max (pos.y, parentRect.GetHeight () * -0.5f * threshold.y);
 		}
 
 		if (direction == Direction.Both) {
@@ -132,8 +132,8 @@ public class DraggablePickerContainer : MonoBehaviour, IBeginDragHandler, IDragH
 		Color result = Color.Lerp (Color.HSVToRGB(AppContext.currentH,1,1), top, Mathf.Min(1,Mathf.Max(0,top.a)));
 		// Texture x and y 0..450 map to 0.0001..1, so S and V never reach exactly zero; e.g. x 225
 		// gives about 0.5.
-		AppContext.currentS = (float)NumberUtils.LerpRange(pos.x,0,450,(float)0.0001,1);
-		AppContext.currentV = (float)NumberUtils.LerpRange(pos.y,0,450,(float)0.0001,1);
+		AppContext.currentS = NumberUtils.LerpRange(pos.x,0,450,0.0001f,1);
+		AppContext.currentV = NumberUtils.LerpRange(pos.y,0,450,0.0001f,1);
 
 		return result;
 	}
