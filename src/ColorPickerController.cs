@@ -42,8 +42,8 @@ public class ColorPickerController : MonoBehaviour, IEventReceiver<ColorChangeEv
           // Only S and V are written back here, rounded to two places first. Then (int)(s * 100)
           // yields a whole percent, so 0.456 becomes 0.46 and displays as 46.
           Color.RGBToHSV(e.color, out h, out s, out v);
-          s = (float)System.Math.Round((double) s, 2); 
-          v = (float)System.Math.Round((double) v, 2); 
+          s = (float)System.Math.Round(s, 2); 
+          v = (float)System.Math.Round(v, 2); 
           
           transform.Find("Panel").Find("Panel2").Find("SField").GetComponent<InputField>().text = ((int)(s * 100)).ToString();
           transform.Find("Panel").Find("Panel3").Find("VField").GetComponent<InputField>().text = ((int)(v * 100)).ToString();
@@ -54,7 +54,7 @@ public class ColorPickerController : MonoBehaviour, IEventReceiver<ColorChangeEv
           Color.RGBToHSV(e.color, out h, out s, out v);
           // Hue is rounded to two places before scaling, so the field moves in steps of about 3.6
           // degrees. For example, 0.123 becomes 0.12 and displays as 43.
-          h = (float)System.Math.Round((double) h, 2); 
+          h = (float)System.Math.Round(h, 2); 
           
           transform.Find("Panel").Find("Panel1").Find("HField").GetComponent<InputField>().text = ((int)(h * 360)).ToString();
         } else if(e.mode == ColorChangeEvent.Mode.Init) {
@@ -72,7 +72,7 @@ public class ColorPickerController : MonoBehaviour, IEventReceiver<ColorChangeEv
           if (e.colorBarIndex == 0) {
             // Only the first colour bar moves the hue handle. The saturation and brightness handle
             // is always repositioned.
-            GameObject.Find("PickerHBar").GetComponent<DraggableHbarContainer>().CalculatePosition2(e.h);
+            GameObject.Find("PickerHBar").GetComponent<DraggableHbarContainer>().CalculatePositionLinear(e.h);
           }
           GameObject.Find("PickerBorder").GetComponent<DraggablePickerContainer>().CalculatePosition(e.s, e.v); //채도, 명도바는 팔레트 컬러 유지
         }
@@ -113,7 +113,7 @@ public class ColorPickerController : MonoBehaviour, IEventReceiver<ColorChangeEv
       if (isInit) {
         EventBus<ColorChangeEvent>.Raise(new ColorChangeEvent {
             mode = ColorChangeEvent.Mode.Init,
-            color = (Color)currentColor,
+            color = currentColor,
             h = AppContext.currentH,
             s = AppContext.currentS,
             v = AppContext.currentV
@@ -134,7 +134,7 @@ public class ColorPickerController : MonoBehaviour, IEventReceiver<ColorChangeEv
             AddHexChangeEvent(); //초기화될 때마다 이 이벤트가 등록돼버림. 그걸 방지하기 위함.
             EventBus<ColorChangeEvent>.Raise(new ColorChangeEvent {
               mode = ColorChangeEvent.Mode.Init,
-              color = (Color)currentColor,
+              color = currentColor,
               h = AppContext.currentH,
               s = AppContext.currentS,
               v = AppContext.currentV
@@ -255,7 +255,7 @@ public class ColorPickerController : MonoBehaviour, IEventReceiver<ColorChangeEv
         float s = sValue / 100f;
         float v = vValue / 100f;
         Color color = Color.HSVToRGB(h, s, v);
-        GameObject.Find("PickerHBar").GetComponent<DraggableHbarContainer>().CalculatePosition2(h);
+        GameObject.Find("PickerHBar").GetComponent<DraggableHbarContainer>().CalculatePositionLinear(h);
         GameObject.Find("PickerBorder").GetComponent<DraggablePickerContainer>().CalculatePosition(s, v);
         // The typed colour is handed on as the picker's colour, by the Init event that Show raises too.
         AppContext.currentH = h; AppContext.currentS = s; AppContext.currentV = v;
@@ -274,8 +274,8 @@ public class ColorPickerController : MonoBehaviour, IEventReceiver<ColorChangeEv
 
         float h, s, v;
         Color.RGBToHSV(color, out h, out s, out v);
-        h = (float)System.Math.Round((double) h, 2); 
-        GameObject.Find("PickerHBar").GetComponent<DraggableHbarContainer>().CalculatePosition2(h);
+        h = (float)System.Math.Round(h, 2); 
+        GameObject.Find("PickerHBar").GetComponent<DraggableHbarContainer>().CalculatePositionLinear(h);
         GameObject.Find("PickerBorder").GetComponent<DraggablePickerContainer>().CalculatePosition(s, v);
 
         return;

@@ -55,13 +55,13 @@ public class DraggableHbarContainer : MonoBehaviour, IBeginDragHandler, IDragHan
 	/// </summary>
 	public void CalculatePosition(float hue){
 		float position = NumberUtils.LerpRange (hue, 0f, 1f, DraggableHbarContainer.hueRangeStart, DraggableHbarContainer.hueRangeEnd);
-		float xx = this.getPosByColor (position);
+		float row = this.getPosByColor (position);
 		// Rows 29..622 of the texture map onto local y -297..297, so row 29 gives -297 and row 622
 		// gives 297.
-		Vector2 pos = new Vector2 (0, NumberUtils.LerpRange (xx, 29, 622, -297, 297));
+		Vector2 pos = new Vector2 (0, NumberUtils.LerpRange (row, 29, 622, -297, 297));
 		// getPosByColor returns -1 when no row matches, so the position is then interpolated
 		// straight from the hue instead.
-		if (xx < 0f) {
+		if (row < 0f) {
 			pos = new Vector2(0, NumberUtils.LerpRange (position, DraggableHbarContainer.hueRangeStart, DraggableHbarContainer.hueRangeEnd, -297, 297));
 		}
 		if (direction == Direction.Both) {
@@ -89,7 +89,7 @@ public class DraggableHbarContainer : MonoBehaviour, IBeginDragHandler, IDragHan
 	/// <summary>
 	/// Linear variant: hue 0 gives local y -300, hue 1 gives 300, with no texture search.
 	/// </summary>
-	public void CalculatePosition2(float hue){
+	public void CalculatePositionLinear(float hue){
 		Vector2 pos = new Vector2(0, 600*hue-300);
 		if (direction == Direction.Both) {
 			thumbObject.transform.position = transform.TransformPoint (pos);

@@ -69,15 +69,15 @@ public class ScrollContainer : MonoBehaviour
     {
         // Takes the text between the first <style type="text/css"> and </style>, then splits it on
         // whitespace, one token per rule. If the style tag is missing, the [1] index throws.
-        string[] svgFile = Regex.Split(Regex.Split(Regex.Split(svgRenderer.vectorGraphics.svgFile, "</style>")[0], "<style type=\"text/css\">")[1].Trim(), "\\s+");
+        string[] styleList = Regex.Split(Regex.Split(Regex.Split(svgRenderer.vectorGraphics.svgFile, "</style>")[0], "<style type=\"text/css\">")[1].Trim(), "\\s+");
 
-        List<string> prePixels = new List<string>();
+        List<string> nameList = new List<string>();
 
         List<ColorSet> preColorSetList = new List<ColorSet>();
 
-        int maxLength = svgFile.Length;
+        int maxLength = styleList.Length;
         // A positive maxPalette caps how many tokens are read, and it must not exceed the token
-        // count or svgFile[i] throws.
+        // count or styleList[i] throws.
         if(maxPalette > 0)
         {
             maxLength = maxPalette;
@@ -85,33 +85,33 @@ public class ScrollContainer : MonoBehaviour
 
         for (int i = 0; i < maxLength; i++)
         {
-            string[] svgLine = Regex.Split(svgFile[i], "fill");
-            if (svgLine.Length > 1)
+            string[] ruleParts = Regex.Split(styleList[i], "fill");
+            if (ruleParts.Length > 1)
             {
-                Match m = new Regex(@"#[A-Z0-9a-z]+").Match(svgLine[1]);
-                // Rules with "fill" but no hex colour go to prePixels, as do rules with no fill at
+                Match m = new Regex(@"#[A-Z0-9a-z]+").Match(ruleParts[1]);
+                // Rules with "fill" but no hex colour go to nameList, as do rules with no fill at
                 // all. Only rules with a hex colour become palette entries.
                 if (string.IsNullOrEmpty(m.ToString()))
                 {
-                    string first = Regex.Split(svgLine[0], "{")[0];
-                    prePixels.Add(first);
+                    string clsName = Regex.Split(ruleParts[0], "{")[0];
+                    nameList.Add(clsName);
                 }
                 else
                 {
                     // Substring(1) drops the leading '.' of the class selector, so clsName is the
                     // bare class name.
-                    string first = Regex.Split(svgLine[0], "{")[0].Substring(1);
+                    string clsName = Regex.Split(ruleParts[0], "{")[0].Substring(1);
                     Color color = Color.white;
                     // If the hex fails to parse, the colour stays white.
                     ColorUtility.TryParseHtmlString(m.ToString(), out color);
-                    ColorSet colorSet = new ColorSet(color, first);
+                    ColorSet colorSet = new ColorSet(color, clsName);
                     preColorSetList.Add(colorSet);
                 }
             }
             else
             {
-                string first = Regex.Split(svgLine[0], "{")[0];
-                prePixels.Add(first.Substring(1));
+                string clsName = Regex.Split(ruleParts[0], "{")[0];
+                nameList.Add(clsName.Substring(1));
             }
         }
 
@@ -161,21 +161,21 @@ public class ScrollContainer : MonoBehaviour
             }
             if (maxX < drawPosition.x) { maxX = drawPosition.x; }
 
-            GameObject buttonPrefab = Instantiate(paletteButtonPrefab, scrollRect.content.transform, false);
+            GameObject button = Instantiate(paletteButtonPrefab, scrollRect.content.transform, false);
 
             if (this.mode == Mode.Coloring)
             {
-                buttonPrefab.GetComponent<PaletteButton>().color = colorSets[i].color;
-                buttonPrefab.GetComponent<PaletteButton>().idx = i;
-                buttonPrefab.GetComponent<PaletteButton>().clsName = colorSets[i].clsName;
+                button.GetComponent<PaletteButton>().color = colorSets[i].color;
+                button.GetComponent<PaletteButton>().idx = i;
+                button.GetComponent<PaletteButton>().clsName = colorSets[i].clsName;
 
                 // The label is the first number in the class name plus one, so "st0" shows 1. It
                 // throws if the class name has no digits.
-                buttonPrefab.transform.Find("Text").GetComponent<Text>().text = string.Format("{0}", 1 + int.Parse(Regex.Match(colorSets[i].clsName, @"\d+").Value));
+                button.transform.Find("Text").GetComponent<Text>().text = string.Format("{0}", 1 + int.Parse(Regex.Match(colorSets[i].clsName, @"\d+").Value));
 
                 // Duplicate class names would throw, because Dictionary.Add rejects a repeated
                 // key.
-                paletteButtons.Add(colorSets[i].clsName, buttonPrefab.GetComponent(typeof(PaletteButton)) as PaletteButton);
+                paletteButtons.Add(colorSets[i].clsName, button.GetComponent(typeof(PaletteButton)) as PaletteButton);
             }
             else
             {
@@ -186,33 +186,33 @@ public class ScrollContainer : MonoBehaviour
                 {
                     Color color = Color.white;
                     ColorUtility.TryParseHtmlString(dataStr, out color);
-                    buttonPrefab.GetComponent<PaletteButton>().color = color;
+                    button.GetComponent<PaletteButton>().color = color;
                 }
                 else
                 {
-                    buttonPrefab.GetComponent<PaletteButton>().color = Color.white;
+                    button.GetComponent<PaletteButton>().color = Color.white;
                 }
-                buttonPrefab.GetComponent<PaletteButton>().idx = i;
+                button.GetComponent<PaletteButton>().idx = i;
 
                 // The last slot becomes the add button, marked with the "Ad" badge and no number.
                 if (i == lastIndex - 1)
                 {
-                    buttonPrefab.GetComponent<PaletteButton>().type = PaletteButton.Type.CustomPaletteAdd;
-                    buttonPrefab.transform.Find("AddImage").GetComponent<UnityEngine.UI.ProceduralImage.ProceduralImage>().enabled = true;
-                    buttonPrefab.transform.Find("InnerCircle").GetComponent<UnityEngine.UI.ProceduralImage.ProceduralImage>().enabled = false;
-                    buttonPrefab.transform.Find("Text").GetComponent<Text>().text = "";
+                    button.GetComponent<PaletteButton>().type = PaletteButton.Type.CustomPaletteAdd;
+                    button.transform.Find("AddImage").GetComponent<UnityEngine.UI.ProceduralImage.ProceduralImage>().enabled = true;
+                    button.transform.Find("InnerCircle").GetComponent<UnityEngine.UI.ProceduralImage.ProceduralImage>().enabled = false;
+                    button.transform.Find("Text").GetComponent<Text>().text = "";
 
-                    buttonPrefab.transform.Find("InfoTextBg").GetComponent<UnityEngine.UI.ProceduralImage.ProceduralImage>().enabled = true;
-                    buttonPrefab.transform.Find("InfoTextBg").gameObject.transform.Find("InfoTextInnerBg").GetComponent<UnityEngine.UI.ProceduralImage.ProceduralImage>().enabled = true;
-                    buttonPrefab.transform.Find("InfoText").GetComponent<Text>().text = "Ad";
+                    button.transform.Find("InfoTextBg").GetComponent<UnityEngine.UI.ProceduralImage.ProceduralImage>().enabled = true;
+                    button.transform.Find("InfoTextBg").gameObject.transform.Find("InfoTextInnerBg").GetComponent<UnityEngine.UI.ProceduralImage.ProceduralImage>().enabled = true;
+                    button.transform.Find("InfoText").GetComponent<Text>().text = "Ad";
                 }
                 else
                 {
-                    buttonPrefab.transform.Find("Text").gameObject.GetComponent<Text>().text = string.Format("{0}", i + 1);
+                    button.transform.Find("Text").gameObject.GetComponent<Text>().text = string.Format("{0}", i + 1);
                 }
             }
 
-            RectTransform drawButtonTransform = (RectTransform)buttonPrefab.transform;
+            RectTransform drawButtonTransform = (RectTransform)button.transform;
             drawButtonTransform.SetLeftTopPosition(drawPosition);
             drawButtonTransform.SetSize(new Vector2(drawButtonTransform.rect.width, drawButtonTransform.rect.height));
         }
@@ -230,17 +230,17 @@ public class ScrollContainer : MonoBehaviour
         RectTransform scrollContentTransform = (RectTransform)scrollRect.content.transform;
 
         // The last child is assumed to be the existing add button; its number label becomes
-        // child_cnt + 1.
-        var child_cnt = scrollContentTransform.childCount - 1;
+        // lastChildIndex + 1.
+        var lastChildIndex = scrollContentTransform.childCount - 1;
 
-        scrollContentTransform.GetChild(child_cnt).GetComponent<PaletteButton>().type = PaletteButton.Type.Palette;
-        scrollContentTransform.GetChild(child_cnt).GetComponent<PaletteButton>().transform.Find("AddImage").GetComponent<UnityEngine.UI.ProceduralImage.ProceduralImage>().enabled = false;
-        scrollContentTransform.GetChild(child_cnt).GetComponent<PaletteButton>().transform.Find("InnerCircle").GetComponent<UnityEngine.UI.ProceduralImage.ProceduralImage>().enabled = true;
-        scrollContentTransform.GetChild(child_cnt).GetComponent<PaletteButton>().transform.Find("Text").GetComponent<Text>().text = string.Format("{0}", child_cnt + 1);
+        scrollContentTransform.GetChild(lastChildIndex).GetComponent<PaletteButton>().type = PaletteButton.Type.Palette;
+        scrollContentTransform.GetChild(lastChildIndex).GetComponent<PaletteButton>().transform.Find("AddImage").GetComponent<UnityEngine.UI.ProceduralImage.ProceduralImage>().enabled = false;
+        scrollContentTransform.GetChild(lastChildIndex).GetComponent<PaletteButton>().transform.Find("InnerCircle").GetComponent<UnityEngine.UI.ProceduralImage.ProceduralImage>().enabled = true;
+        scrollContentTransform.GetChild(lastChildIndex).GetComponent<PaletteButton>().transform.Find("Text").GetComponent<Text>().text = string.Format("{0}", lastChildIndex + 1);
 
-        scrollContentTransform.GetChild(child_cnt).GetComponent<PaletteButton>().transform.Find("InfoTextBg").GetComponent<UnityEngine.UI.ProceduralImage.ProceduralImage>().enabled = false;
-        scrollContentTransform.GetChild(child_cnt).GetComponent<PaletteButton>().transform.Find("InfoTextBg").gameObject.transform.Find("InfoTextInnerBg").GetComponent<UnityEngine.UI.ProceduralImage.ProceduralImage>().enabled = false;
-        scrollContentTransform.GetChild(child_cnt).GetComponent<PaletteButton>().transform.Find("InfoText").GetComponent<Text>().text = "";
+        scrollContentTransform.GetChild(lastChildIndex).GetComponent<PaletteButton>().transform.Find("InfoTextBg").GetComponent<UnityEngine.UI.ProceduralImage.ProceduralImage>().enabled = false;
+        scrollContentTransform.GetChild(lastChildIndex).GetComponent<PaletteButton>().transform.Find("InfoTextBg").gameObject.transform.Find("InfoTextInnerBg").GetComponent<UnityEngine.UI.ProceduralImage.ProceduralImage>().enabled = false;
+        scrollContentTransform.GetChild(lastChildIndex).GetComponent<PaletteButton>().transform.Find("InfoText").GetComponent<Text>().text = "";
 
         bool isEven = true;
         bool isNewRow = false;
@@ -277,20 +277,20 @@ public class ScrollContainer : MonoBehaviour
             if (maxX < drawPosition.x) { maxX = drawPosition.x; }
         }
 
-        GameObject buttonPrefab = Instantiate(paletteButtonPrefab, scrollRect.content.transform, false);
-        buttonPrefab.GetComponent<PaletteButton>().color = Color.white;
+        GameObject button = Instantiate(paletteButtonPrefab, scrollRect.content.transform, false);
+        button.GetComponent<PaletteButton>().color = Color.white;
         // childCount already includes this new instance here, so idx is its sibling index.
-        buttonPrefab.GetComponent<PaletteButton>().idx = scrollContentTransform.childCount - 1;
-        buttonPrefab.GetComponent<PaletteButton>().type = PaletteButton.Type.CustomPaletteAdd;
-        buttonPrefab.transform.Find("AddImage").GetComponent<UnityEngine.UI.ProceduralImage.ProceduralImage>().enabled = true;
-        buttonPrefab.transform.Find("InnerCircle").GetComponent<UnityEngine.UI.ProceduralImage.ProceduralImage>().enabled = false;
-        buttonPrefab.transform.Find("Text").GetComponent<Text>().text = "";
+        button.GetComponent<PaletteButton>().idx = scrollContentTransform.childCount - 1;
+        button.GetComponent<PaletteButton>().type = PaletteButton.Type.CustomPaletteAdd;
+        button.transform.Find("AddImage").GetComponent<UnityEngine.UI.ProceduralImage.ProceduralImage>().enabled = true;
+        button.transform.Find("InnerCircle").GetComponent<UnityEngine.UI.ProceduralImage.ProceduralImage>().enabled = false;
+        button.transform.Find("Text").GetComponent<Text>().text = "";
 
-        buttonPrefab.transform.Find("InfoTextBg").GetComponent<UnityEngine.UI.ProceduralImage.ProceduralImage>().enabled = true;
-        buttonPrefab.transform.Find("InfoTextBg").gameObject.transform.Find("InfoTextInnerBg").GetComponent<UnityEngine.UI.ProceduralImage.ProceduralImage>().enabled = true;
-        buttonPrefab.transform.Find("InfoText").GetComponent<Text>().text = "Ad";
+        button.transform.Find("InfoTextBg").GetComponent<UnityEngine.UI.ProceduralImage.ProceduralImage>().enabled = true;
+        button.transform.Find("InfoTextBg").gameObject.transform.Find("InfoTextInnerBg").GetComponent<UnityEngine.UI.ProceduralImage.ProceduralImage>().enabled = true;
+        button.transform.Find("InfoText").GetComponent<Text>().text = "Ad";
 
-        RectTransform drawButtonTransform = (RectTransform)buttonPrefab.transform;
+        RectTransform drawButtonTransform = (RectTransform)button.transform;
         drawButtonTransform.SetLeftTopPosition(drawPosition);
 
         // Width extends 158 past the right-most button's left edge, as in InitPaletteButton.

@@ -52,21 +52,21 @@ public class SnapScrollContainer : MonoBehaviour
         
         // A positive maxPalette caps how many rules are read; it must not exceed the rule count or
         // indexing fails.
-        int tmpMaxPalette = styleList.Length;
+        int maxLength = styleList.Length;
         if (this.maxPalette > 0) {
-            tmpMaxPalette = this.maxPalette;
+            maxLength = this.maxPalette;
         }
         // 뒤에꺼 삭제
-        for (int i = 0; i < tmpMaxPalette; i++) {
-            var tmp = Regex.Split(styleList[i], "fill");
-            if (tmp.Length > 1) {
-                var hexMatch = Regex.Match(tmp[1], "#[A-Z0-9a-z]+");
+        for (int i = 0; i < maxLength; i++) {
+            var ruleParts = Regex.Split(styleList[i], "fill");
+            if (ruleParts.Length > 1) {
+                var hexMatch = Regex.Match(ruleParts[1], "#[A-Z0-9a-z]+");
                 if (string.IsNullOrEmpty(hexMatch.ToString())) {
-                    var clsName = Regex.Split(tmp[0], "{")[0];
+                    var clsName = Regex.Split(ruleParts[0], "{")[0];
                     nameList.Add(clsName);
                 } else {
                     // Substring(1) drops the leading dot of the class selector.
-                    var clsName = Regex.Split(tmp[0], "{")[0].Substring(1);
+                    var clsName = Regex.Split(ruleParts[0], "{")[0].Substring(1);
                     Color color = Color.white;
                     ColorUtility.TryParseHtmlString(hexMatch.ToString(), out color);
 
@@ -74,29 +74,29 @@ public class SnapScrollContainer : MonoBehaviour
                     colorList.Add(colorSet);
                 }
             } else {
-                var clsName = Regex.Split(tmp[0], "{")[0];
+                var clsName = Regex.Split(ruleParts[0], "{")[0];
                 nameList.Add(clsName.Substring(1));
             }
         }
 
         ColorSet[] colors = colorList.ToArray();
 
-        bool isOpen = true;
+        bool isTopRow = true;
         bool isSecondScroll = false;
         int colorIdx = 0;
         int idx = 0;
-        float topestY = 0;
+        float maxX = 0;
         var colorLength = colors.Length;
         // Custom mode reserves one extra trailing slot for the ad-unlocked add button.
         if (this.mode == Mode.Custom)
             colorLength++;
 
-        var pannel = Instantiate(palettePanelPrefab, scrollRect.content, false);
+        var panel = Instantiate(palettePanelPrefab, scrollRect.content, false);
         for  (int i=0; i< colorLength; i++){
             
             // 새로운 Panel 추가
             if(i > 0 && i % (row * 2) == 0) {
-                pannel = Instantiate(palettePanelPrefab, scrollRect.content, false);
+                panel = Instantiate(palettePanelPrefab, scrollRect.content, false);
             }
 
             // Every nine buttons the row flips between top (y 155) and bottom (y -15). colorIdx
@@ -104,8 +104,8 @@ public class SnapScrollContainer : MonoBehaviour
             // idx 2 on the top row.
             if (i > 0 && i % row == 0 ) {
                 isSecondScroll = true;
-                isOpen = !isOpen;
-                if (!isOpen)
+                isTopRow = !isTopRow;
+                if (!isTopRow)
                     colorIdx++;
             }
 
@@ -116,13 +116,13 @@ public class SnapScrollContainer : MonoBehaviour
             // Buttons are spaced 158 units apart starting at x 20, so slot 8 sits at 20 + 8*158 =
             // 1284.
             Vector3 vec = new Vector3(20 + 158 * (idx % row), 155, 0);
-            if (!isOpen)
+            if (!isTopRow)
                 vec = new Vector3(20 + 158 * (idx % row), -15, 0);
 
-            if (topestY < vec.x)
-                topestY = vec.x;
+            if (maxX < vec.x)
+                maxX = vec.x;
 
-            var go = Instantiate(paletteButtonPrefab, pannel.transform, false);
+            var go = Instantiate(paletteButtonPrefab, panel.transform, false);
 
             if (this.mode == Mode.Coloring) {
                 go.GetComponent<PaletteButton>().color = colors[i].color;
@@ -176,42 +176,42 @@ public class SnapScrollContainer : MonoBehaviour
     /// button after it, starting a new panel when the old one held 18.
     /// </summary>
     public void AddPaletteButton() {
-        int colorLength = scrollRect.content.transform.childCount-1;
-        var prePannel = scrollRect.content.GetChild(colorLength);
+        int lastPanelIdx = scrollRect.content.transform.childCount-1;
+        var lastPanel = scrollRect.content.GetChild(lastPanelIdx);
 
-        int preColorLength = prePannel.transform.childCount - 1;
-        prePannel.GetChild(preColorLength).GetComponent<PaletteButton>().type = PaletteButton.Type.CustomPalette;
-        prePannel.GetChild(preColorLength).transform.Find("AddImage").GetComponent<ProceduralImage>().enabled = false;
-        prePannel.GetChild(preColorLength).transform.Find("InnerCircle").GetComponent<ProceduralImage>().enabled = true;
+        int lastButtonIdx = lastPanel.transform.childCount - 1;
+        lastPanel.GetChild(lastButtonIdx).GetComponent<PaletteButton>().type = PaletteButton.Type.CustomPalette;
+        lastPanel.GetChild(lastButtonIdx).transform.Find("AddImage").GetComponent<ProceduralImage>().enabled = false;
+        lastPanel.GetChild(lastButtonIdx).transform.Find("InnerCircle").GetComponent<ProceduralImage>().enabled = true;
 
-        prePannel.GetChild(preColorLength).transform.Find("Text").GetComponent<Text>().text = scrollRect.content.GetComponentsInChildren<PaletteButton>().Length.ToString();
-        prePannel.GetChild(preColorLength).transform.Find("InfoTextBg").GetComponent<ProceduralImage>().enabled = false;
-        prePannel.GetChild(preColorLength).transform.Find("InfoTextBg").Find("InfoTextInnerBg").GetComponent<ProceduralImage>().enabled = false;
-        prePannel.GetChild(preColorLength).transform.Find("InfoText").GetComponent<Text>().text = "";
+        lastPanel.GetChild(lastButtonIdx).transform.Find("Text").GetComponent<Text>().text = scrollRect.content.GetComponentsInChildren<PaletteButton>().Length.ToString();
+        lastPanel.GetChild(lastButtonIdx).transform.Find("InfoTextBg").GetComponent<ProceduralImage>().enabled = false;
+        lastPanel.GetChild(lastButtonIdx).transform.Find("InfoTextBg").Find("InfoTextInnerBg").GetComponent<ProceduralImage>().enabled = false;
+        lastPanel.GetChild(lastButtonIdx).transform.Find("InfoText").GetComponent<Text>().text = "";
 
 
-        bool isOpen = true;
+        bool isTopRow = true;
         bool isSecondScroll = false;
         int colorIdx = 0;
         int idx = 0;
-        float topestY = 0;
+        float maxX = 0;
         Vector3 vec = Vector3.zero;
 
-        var pannel = scrollRect.content.transform.GetChild(colorLength).gameObject;
+        var panel = scrollRect.content.transform.GetChild(lastPanelIdx).gameObject;
 
         // A full panel (18 buttons) forces a new panel so the new add button starts its first row.
-        if ((preColorLength + 1) % 18 == 0)
-            pannel = Instantiate(palettePanelPrefab, scrollRect.content, false);
+        if ((lastButtonIdx + 1) % 18 == 0)
+            panel = Instantiate(palettePanelPrefab, scrollRect.content, false);
 
-        int totalLength = scrollRect.content.transform.GetChild(colorLength).childCount;
+        int totalLength = scrollRect.content.transform.GetChild(lastPanelIdx).childCount;
         print("totalLength: " + totalLength);
         // Replays the row layout only to compute the position of the next free slot; vec keeps the
         // last iteration's value.
         for (int i = 0; i < totalLength + 1; i++) {
             if (i > 0 && i % row == 0) {
                 isSecondScroll = true;
-                isOpen = !isOpen;
-                if (!isOpen)
+                isTopRow = !isTopRow;
+                if (!isTopRow)
                     colorIdx++;
             }
 
@@ -220,15 +220,15 @@ public class SnapScrollContainer : MonoBehaviour
                 idx -= row * colorIdx;
 
             vec = new Vector3(20 + 158 * (idx % row), 155, 0);
-            if (!isOpen)
+            if (!isTopRow)
                 vec = new Vector3(20 + 158 * (idx % row), -15, 0);
 
             print("vec: " + vec);
-            if (topestY < vec.x)
-                topestY = vec.x;
+            if (maxX < vec.x)
+                maxX = vec.x;
         }
 
-        var go = Instantiate(paletteButtonPrefab, pannel.transform, false);
+        var go = Instantiate(paletteButtonPrefab, panel.transform, false);
         go.GetComponent<PaletteButton>().color = Color.white;
         go.GetComponent<PaletteButton>().idx = scrollRect.content.GetComponentsInChildren<PaletteButton>().Length-1;
         go.GetComponent<PaletteButton>().type = PaletteButton.Type.CustomPaletteAdd;
