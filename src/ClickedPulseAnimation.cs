@@ -10,17 +10,17 @@ public class ClickedPulseAnimation : MonoBehaviour {
     public GameObject WaveObject; 
     public int PoolSize;
 
-    private PulsePool poolClass;
+    private PulsePool pool;
 
     void Start()
     {
-        poolClass = gameObject.AddComponent<PulsePool>();
-        poolClass.CreatePool(WaveObject, PoolSize);
+        pool = gameObject.AddComponent<PulsePool>();
+        pool.CreatePool(WaveObject, PoolSize);
     }
 
     public void CreateWave(Transform Parent)
     {
-        GameObject wave = poolClass.GetObject();
+        GameObject wave = pool.GetObject();
         if (wave)
         {
             // Converting Input.mousePosition this way requires a main camera and a camera-space or

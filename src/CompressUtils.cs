@@ -29,8 +29,7 @@ public static class CompressUtils
             }
         }
 
-        string result = Convert.ToBase64String(data);
-        return result;
+        return Convert.ToBase64String(data);
     }
 
     public static string DecompressText(string compressedText)

@@ -19,8 +19,8 @@ public class CustomPaletteButton : PaletteButton, IPointerDownHandler, IPointerU
      base.Start();
 
      //custom palette의 경우 text가 있으면 안돼서 따로 빼놓음
-     var texts = GetComponentInChildren<Text>();
-     texts.enabled = false;
+     var label = GetComponentInChildren<Text>();
+     label.enabled = false;
    }
 
    

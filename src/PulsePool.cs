@@ -12,7 +12,7 @@ public class PulsePool : MonoBehaviour {
 
         for (int i = 0; i < ObjectPool.Length; i++)
         {
-            ObjectPool[i] = (GameObject)Instantiate(ObjectToPool);
+            ObjectPool[i] = Instantiate(ObjectToPool);
             ObjectPool[i].SetActive(false);
         }
     }
@@ -24,7 +24,7 @@ public class PulsePool : MonoBehaviour {
             // A destroyed entry is recreated inactive but not returned in the same call.
             if (ObjectPool[i])
             {
-                if (ObjectPool[i].activeSelf == false)
+                if (!ObjectPool[i].activeSelf)
                 {
                     ObjectPool[i].SetActive(true);
                     return ObjectPool[i];
@@ -32,7 +32,7 @@ public class PulsePool : MonoBehaviour {
             }
             else
             {
-                ObjectPool[i] = (GameObject)Instantiate(ObjectToPool);
+                ObjectPool[i] = Instantiate(ObjectToPool);
                 ObjectPool[i].SetActive(false);
             }
         }

@@ -56,8 +56,8 @@ public class SVGController : MonoBehaviour
 
             float zoomFactor = 0.826f;
             float yZoomFactor = 0.796f;
-            float normalizedScaleValue2 = NumberUtils.LerpRange(target.transform.localScale.x, AppContext.DefaultCanvasScale, AppContext.MaxCanvasScale, 0f, 1.0f);
-            float normalizedScaleValueY2 = NumberUtils.EaseOutCirc(0.5f, 0.786f, normalizedScaleValue2);
+            float normalizedScale = NumberUtils.LerpRange(target.transform.localScale.x, AppContext.DefaultCanvasScale, AppContext.MaxCanvasScale, 0f, 1.0f);
+            float lowerYZoomFactor = NumberUtils.EaseOutCirc(0.5f, 0.786f, normalizedScale);
             // Exponents for the bounds below, capped at 0.826 for x and 0.796 for y.
             float newZoomFactor = Mathf.Min(zoomFactor, NumberUtils.LerpRange(target.transform.localScale.x, 1.0f, AppContext.MaxCanvasScale * 0.7f, 0.732f, 0.812f));
             float newYZoomFactor = Mathf.Min(yZoomFactor, NumberUtils.LerpRange(target.transform.localScale.x, 1.0f, AppContext.MaxCanvasScale * 0.85f, 0.705f, 0.790f));
@@ -75,7 +75,7 @@ public class SVGController : MonoBehaviour
             if (pos.y > 0)
                 if (pos.y > 7 * Mathf.Pow(target.transform.localScale.x, target.transform.localScale.x <= AppContext.DefaultCanvasScale ? 1.2f : newYZoomFactor)) pos.y = 7 * Mathf.Pow(target.transform.localScale.x, target.transform.localScale.x <= AppContext.DefaultCanvasScale ? 1.2f : newYZoomFactor);
             if (pos.y < 0)
-                if (pos.y < -7 * Mathf.Pow(target.transform.localScale.x, target.transform.localScale.x <= AppContext.DefaultCanvasScale ? 0.1f : normalizedScaleValueY2)) pos.y = -7 * Mathf.Pow(target.transform.localScale.x, target.transform.localScale.x <= AppContext.DefaultCanvasScale ? 0.1f : normalizedScaleValueY2);
+                if (pos.y < -7 * Mathf.Pow(target.transform.localScale.x, target.transform.localScale.x <= AppContext.DefaultCanvasScale ? 0.1f : lowerYZoomFactor)) pos.y = -7 * Mathf.Pow(target.transform.localScale.x, target.transform.localScale.x <= AppContext.DefaultCanvasScale ? 0.1f : lowerYZoomFactor);
 
 
             target.transform.position = pos;

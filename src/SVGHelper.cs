@@ -90,12 +90,12 @@ public class SVGHelper
                                 string hexColor;
                                 GameHelper.gameData.Games[gameIdx].Asset.Custom.CompletedShape.TryGetValue(layers[i].shapes[j].fill.id, out hexColor);
 
-                                Color getColor = Color.white;
+                                Color parsedColor = Color.white;
                                 // The saved value is parsed as an HTML colour string, such as
                                 // "#FF0000".
-                                ColorUtility.TryParseHtmlString(hexColor, out getColor);
+                                ColorUtility.TryParseHtmlString(hexColor, out parsedColor);
 
-                                layers[i].shapes[j].fill.color = getColor;
+                                layers[i].shapes[j].fill.color = parsedColor;
                                 layers[i].shapes[j].fill.isPainted = true;
                             }
                             else {
