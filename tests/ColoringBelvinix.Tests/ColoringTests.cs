@@ -7,7 +7,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Jobs 5 (color by number) and 20 (canvas tools) on stage 0 (Pictures/picture1: st0 s1 s4, st1 s2 s5, st2 s6 s8, st3 s3 s7).
+// Color by number and the canvas tools on stage 0 (Pictures/picture1: st0 s1 s4, st1 s2 s5, st2 s6 s8, st3 s3 s7).
 public class ColoringTests : GameTest
 {
     SVGCanvas canvas;

@@ -70,7 +70,7 @@ public class CustomModeTests : GameTest
         var slot = Slots[1];
         Scenes.Tap(slot.gameObject);
         Assert.Equal(slot, AppContext.selectedCustomPaletteButton);
-        Assert.Equal("#3498DB", Hex((Color)AppContext.currentCustomColor.Value));
+        Assert.Equal("#3498DB", Hex(AppContext.currentCustomColor.Value));
         var shape = Shapes[0];
         TapShape(shape);
         Assert.Equal("#3498DB", CurrentGame.Asset.Custom.CompletedShape[shape.fill.id]);
@@ -117,7 +117,7 @@ public class CustomModeTests : GameTest
         Assert.True(canvas.GetComponent<SVGCanvas>().active);
         Assert.Equal(Hex(picked), Hex(slot.color));
         Assert.Equal(Hex(picked), GameHelper.gameData.Palettes[AppContext.currentGameIdx].Colors["2"]);
-        Assert.Equal(Hex(picked), Hex((Color)AppContext.currentCustomColor.Value));
+        Assert.Equal(Hex(picked), Hex(AppContext.currentCustomColor.Value));
         TapShape(Shapes[0]);
         Assert.Equal(Hex(picked), CurrentGame.Asset.Custom.CompletedShape[Shapes[0].fill.id]);
         AssertNoErrors();

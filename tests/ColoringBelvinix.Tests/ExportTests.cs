@@ -6,7 +6,7 @@ using UnityEngine;
 using VoxelBusters.InstagramKit;
 using Xunit;
 
-// Job 10: the complete canvas's download, Instagram and share buttons export the picture.
+// The complete canvas's download, Instagram and share buttons export the picture.
 public class ExportTests : GameTest
 {
     const string Storage = "android.permission.WRITE_EXTERNAL_STORAGE";

@@ -10,7 +10,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Jobs 15-19: ad pacing, rate prompt, tutorials and dialogs, stories, saved data formats.
+// Ad pacing, rate prompt, tutorials and dialogs, stories, saved data formats.
 public class RulesAndDataTests : GameTest
 {
     GameData Saved => GameData.FromJson(File.ReadAllText(Path.Combine(dataPath, AppContext.gameDataPath)));

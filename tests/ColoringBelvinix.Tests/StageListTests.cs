@@ -8,7 +8,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
-// Jobs 2, 3, 4 and 11 and the Android back key: the stage list, browsing, the mode switch, leaving a game.
+// The stage list, browsing, the mode switch, leaving a game, and the Android back key.
 public class StageListTests : GameTest
 {
     static Transform Stages => GameObject.Find("StageContent").transform;
@@ -220,7 +220,7 @@ public class StageListTests : GameTest
         var before = File.ReadAllBytes(Cache("custom", 0));
         var picker = GameObject.Find("ColorPickerCanvas").GetComponent<ColorPickerController>();
         var slot = Object.FindObjectsOfType<CustomPaletteButton>().First(b => b.type == PaletteButton.Type.CustomPalette);
-        ((IPointerDownHandler)slot).OnPointerDown(new PointerEventData(EventSystem.current));
+        slot.OnPointerDown(new PointerEventData(EventSystem.current));
         EngineHost.Run(0.3f);
         Assert.True(picker.IsShow());
 
