@@ -37,7 +37,7 @@ namespace UnityEngine {
         // Coordinates outside the texture are clamped to its edge.
         int Index(int x, int y) { return (Math.Clamp(y, 0, h - 1) * w + Math.Clamp(x, 0, w - 1)) * 4; }
 
-        static byte B(float v) { return (byte)Math.Round(Math.Clamp(v, 0f, 1f) * 255f); }
+        static byte ToByte(float v) { return (byte)Math.Round(Math.Clamp(v, 0f, 1f) * 255f); }
 
         public Color GetPixel(int x, int y) {
             int i = Index(x, y);
@@ -47,7 +47,7 @@ namespace UnityEngine {
         public void SetPixel(int x, int y, Color c) {
             if (x < 0 || y < 0 || x >= w || y >= h) return;
             int i = Index(x, y);
-            data[i] = B(c.r); data[i + 1] = B(c.g); data[i + 2] = B(c.b); data[i + 3] = B(c.a);
+            data[i] = ToByte(c.r); data[i + 1] = ToByte(c.g); data[i + 2] = ToByte(c.b); data[i + 3] = ToByte(c.a);
         }
 
         public Color[] GetPixels() { return GetPixels(0, 0, w, h); }

@@ -32,7 +32,7 @@ namespace UnityEngine.UI {
             if (rt == null || canvas == null) return false;
             Vector3 world = canvas.renderMode != RenderMode.ScreenSpaceOverlay && canvas.worldCamera != null
                 ? canvas.worldCamera.ScreenToWorldPoint(screen) : (Vector3)screen;
-            return rt.rect.Contains((Vector2)rt.InverseTransformPoint(world));
+            return rt.rect.Contains(rt.InverseTransformPoint(world));
         }
 
         internal static int SortingOrder(Graphic g) {
