@@ -44,7 +44,7 @@ public class ClickedPulseAnimation : MonoBehaviour {
         }
     }
 
-    public void CreateWave2(Transform Parent) {
+    public void CreateChildWave(Transform Parent) {
         // Throws if the child is missing, because .gameObject is read before the check.
         GameObject wave = transform.Find("ClickedRound").gameObject;
         if (wave) {

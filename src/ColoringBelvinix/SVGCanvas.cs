@@ -406,7 +406,7 @@ public class SVGCanvas : MonoBehaviour, IEventReceiver<UIEvent>, IEventReceiver<
                 // resets it.
                 if(CountUnPaintedLayers() == 0 && !_isLastClicked){
                     _isLastClicked = true;
-                    GetComponent<ClickedPulseAnimation>().CreateWave2(transform.parent);
+                    GetComponent<ClickedPulseAnimation>().CreateChildWave(transform.parent);
                     if(GameHelper.gameData.Settings.Sound){
                         GameObject.Find("GameSound").GetComponent<AudioSource>().Play();
                     }
